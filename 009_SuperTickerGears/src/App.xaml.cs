@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SuperTicker.Gears
+{
+    public partial class App : Application
+    {
+    }
+}
