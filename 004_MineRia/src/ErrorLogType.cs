@@ -23,5 +23,10 @@ namespace MineRia
         Info = eInfo,
         Performance = ePerformance,
         Exception = eException,
+        Critical = eError,
+        Information = eInfo,
+        Verbose = eDebug,
+        Detailed = eDebug,
+        Development = eDebug,
     };
 }

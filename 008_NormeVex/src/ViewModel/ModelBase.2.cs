@@ -150,7 +150,7 @@ namespace NormeVex.ViewModel
         /// Use this function to initiate a PropertyChanged event on yourself.
         /// </summary>
         /// <param name="propertyName">The name of the property that raised the event.</param>
-        protected void NotifyPropertyChanged(string propertyName)
+        protected void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
