@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Sybefen.GraphicSDK;
-using Sybefen.ProductSDK.Model;
 using SuperTicker.Gears.Model;
 using Microsoft.Win32;
 using SuperTicker.Gears.ViewModel;
