@@ -105,9 +105,9 @@ namespace GarmeDex.WPF.ViewModel
             if (Servers == null || Servers.Count == 0)
             {
                 BackingStore.FlowServers = DefaultServerSettings();
+                BackingStore.CurrentServerName = BackingStore.FlowServers[0].Name;
                 Servers = new ObservableCollection<FlowServerSettingsModel>(BackingStore.FlowServers.Select(x => new FlowServerSettingsModel(x)));
                 CurrentFlowServer = Servers.FirstOrDefault(x => x.Name.Equals(BackingStore.CurrentServerName, StringComparison.CurrentCultureIgnoreCase));
-                BackingStore.CurrentServerName = BackingStore.FlowServers[0].Name;
             }
             else
             {
