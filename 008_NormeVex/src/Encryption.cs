@@ -36,7 +36,7 @@ namespace NormeVex
                 using (var decryptor = aes.CreateDecryptor(_key, _vector))
                     return Transform(decryptor, data);
             }
-            catch (CryptographicException)
+            catch (Exception)
             {
                 if (!catchErrors)
                     throw;
