@@ -12,7 +12,7 @@ namespace MineRia
     /// </summary>
     public sealed class CheckForUpdates
     {
-        private const string URL = "https://api.vendor.example/productinfo/{0}";
+        public static string URL { get; set; } = "https://api.vendor.example/productinfo/{0}";
 
         //
         // Summary:

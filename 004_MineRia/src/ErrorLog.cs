@@ -146,9 +146,8 @@ namespace MineRia
                 FileInfo[] rgFiles = di.GetFiles("*.log");
                 foreach (FileInfo fi in rgFiles)
                 {
-                    // The cutoff compares only the calendar date of the last write, so a file
-                    // written any time on the cutoff day is kept when FileTime is midnight.
-                    if (fi.LastWriteTime.Date < FileTime)
+                    // Only files last written before FileTime are deleted.
+                    if (fi.LastWriteTime < FileTime)
                     {
                         // A file that cannot be deleted, such as the open current log, is skipped
                         // and the loop goes on.
