@@ -33,6 +33,21 @@ namespace Sybefen.GraphicSDK
         /// <summary>
         /// An unknown object.
         /// </summary>
-        Unknown = 5
+        Unknown = 5,
+
+        /// <summary>
+        /// An object of a type not listed above.
+        /// </summary>
+        Other,
+
+        /// <summary>
+        /// An image object.
+        /// </summary>
+        Image,
+
+        /// <summary>
+        /// A changer text object.
+        /// </summary>
+        ChangerText
     }
 }

@@ -285,5 +285,12 @@ namespace Sybefen.XPression
         public IMaterial SelectedMaterial { get; private set; }
 
         public long NextObjectId { get; private set; }
+
+        public int Zoom { get; private set; }
+
+        public long GenerateUniqueId()
+        {
+            return NextObjectId++;
+        }
     }
 }

@@ -30,6 +30,14 @@ namespace Sybefen.XPression
             }
         }
 
+        public bool Loop { get; set; }
+
+        public bool Mute { get; set; }
+
+        public double AnimationSpeed { get; set; }
+
+        public ScaleType ScaleType { get; set; }
+
         public IMaterial Material
         {
             get

@@ -140,10 +140,8 @@ namespace Sybefen.XPression
         {
             using (var logger = new Logger())
             {
-                // Looked up by project.Name, which is only the file-name part of Filename.
-                // FindProject compares full engine file names, so a project loaded from a path
-                // containing folders is not found here.
-                xpProject item = XPRInstance.Instance.FindProject(project.Name);
+                // Looked up by project.Filename, as FindProject compares full engine file names.
+                xpProject item = XPRInstance.Instance.FindProject(project.Filename);
                 if (item != null)
                     if (item.SaveAs(filename))
                     {
@@ -172,8 +170,8 @@ namespace Sybefen.XPression
 
         public bool RemoveProject(IProject project)
         {
-            // Same lookup by Name as in SaveProject.
-            return project != null && RemoveProject(project.Name);
+            // Same lookup by Filename as in SaveProject.
+            return project != null && RemoveProject(project.Filename);
         }
 
         /// <summary>
