@@ -376,9 +376,16 @@ namespace NormeVex.SqlDataTools
         private static dynamic ProcessSingleValue(DataInstance db, MySqlDataReader reader, int offset, dynamic context)
         {
             // Only the first column of the first row is read; an empty result, a result with no
-            // columns and a database NULL all give null.
+            // columns and a database NULL all give null. A value goes through the post step, if
+            // one is given, after the reader is closed, as in ProcessResult.
             if (reader.Read() && reader.FieldCount > 0 && !reader.IsDBNull(0))
-                return reader.GetValue(0);
+            {
+                var value = reader.GetValue(0);
+                if (context == null || context.postStep == null)
+                    return value;
+                reader.Close();
+                return context.postStep(db, offset, value, context.context);
+            }
             return null;
         }
 

@@ -72,6 +72,7 @@ namespace SuperTicker.Tests.SqlDataTools
 
                     Assert.Equal("5:a!", db.QuerySingle(ids, P("@n", name), 5, pathOf, "!"));
                     Assert.Equal("5:a!", db.QuerySingle<string>(ids, "@n", name, 5, typedPathOf, "!"));
+                    Assert.Equal("2:a.", db.QueryValue(ids, "@n", name, 2, (d, index, id, context) => pathOf(d, index, new { ID = id }, context), "."));
                     Assert.Equal(new object[] { "3:a?", "4:b?" }, db.QuerySet(ids, "@n", name, 3, pathOf, "?").ToArray());
                     Assert.Equal(new[] { "0:a", "1:b" }, db.QuerySet<string>(ids, P("@n", name), 0, typedPathOf));
                     // The form the publish control lists projects with: no parameters, no post step.
