@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SuperTicker.Tests.ReaderUtils
 {
-    /// <summary>Source ids and heartbeats, run inside the compiled program (see ProgramDomain).</summary>
+    /// <summary>App values, source ids and heartbeats, run inside the compiled program (see ProgramDomain).</summary>
     public class ProgramTests : IClassFixture<ProgramDomain>
     {
         readonly ProgramDomain program;
@@ -23,6 +23,14 @@ namespace SuperTicker.Tests.ReaderUtils
                     return string.Join(";", Enumerable.Range(0, 100).TakeWhile(_ => reader.Read())
                         .Select(_ => string.Join(",", Enumerable.Range(0, reader.FieldCount).Select(i => reader.GetValue(i)))));
             }
+        }
+
+        [Fact]
+        public void AppValuesComeFromTheEntryAssembly()
+        {
+            var values = (string[])program.Run(() => new[] { ReaderHelper.AppName, ReaderHelper.AppVersion, ReaderHelper.AppGuid,
+                ReaderHelper.AppDescription, ReaderHelper.CompanyName });
+            Assert.Equal(new[] { program.Product, "2.1.0.7", program.Guid.ToUpper(), "Ticker", "SuperTicker" }, values);
         }
 
         [Fact]
