@@ -277,7 +277,7 @@ namespace Sybefen.Chameleon.Data
 			if (assetId != null)
 			{
 				// Synch tags.
-				var currentTags = new Dictionary<string, bool>();
+				var currentTags = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 				var currentIDs = new Dictionary<string, int>();
 				db.Query("SELECT `key`, id FROM asset_tag WHERE assetID=@assetId", new Tuple<string, object>[] { Tuple.Create<string, object>("@assetId", assetId) },
 					0, new DataInstance.QueryCallback((dataInstance, reader, offset, context) =>
@@ -306,9 +306,8 @@ namespace Sybefen.Chameleon.Data
 					}
 					else
 						UpdateTag(db, assetId, dtag);
-					// Indexing by the model's spelling adds a new entry when it differs in case
-					// from the stored key, so the stored entry stays false and its row is deleted
-					// below.
+					// currentTags ignores case, so the model's spelling marks the stored entry even
+					// when the two differ in case.
 					currentTags[dtag.Name] = true;
 				}
 				// Implicit tags go through the same add-or-update path; a name already seen among

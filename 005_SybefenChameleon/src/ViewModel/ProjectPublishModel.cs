@@ -59,7 +59,7 @@ namespace Sybefen.Chameleon.ViewModel
             {
                 // A project without a hub row comes back with a null or empty contentGroup and is
                 // shown under "Global". A missing hubID becomes 0.
-                var projects = di.QuerySet<dynamic>("SELECT p.`name`, p.`path`, p.`details`, p.`publishedBy`,\r\n" +
+                var projects = di.QuerySet("SELECT p.`name`, p.`path`, p.`details`, p.`publishedBy`,\r\n" +
                     "\t\t\t\t\t\t\t\t\tp.`hubID`, h.`hub_name` as contentGroup FROM project p\r\n" +
                     "\t\t\t\t\t\t\t\t\tLEFT JOIN sr_users_hub h ON p.`hubId`= h.`Id` ORDER BY name").Select(x => new Project()
                     {
