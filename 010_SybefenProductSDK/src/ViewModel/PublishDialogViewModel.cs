@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using GarmeDex.WPF.ViewModel;
-using NormeVex.ViewModel;
 using Sybefen.GraphicSDK;
 
 namespace Sybefen.ProductSDK.ViewModel
@@ -10,7 +9,7 @@ namespace Sybefen.ProductSDK.ViewModel
     /// <summary>
     /// Publishing one project: the PublishModel handed to the product's PublishControl.
     /// </summary>
-    public class PublishDialogViewModel : ModelBase
+    public class PublishDialogViewModel
     {
         public PublishDialogViewModel(IProject project, string filename, string format, DatabaseSettings settings)
         {
