@@ -346,7 +346,7 @@ namespace NormeVex.SqlDataTools
          * 
          * Returns a list of objects of type T.
          **/
-        public IList<T> QuerySet<T>(string commandString, int offset = 0, PostStepDelegate<T> postStep = null, dynamic context = null)
+        public IList<T> QuerySet<T>(string commandString, int offset, PostStepDelegate<T> postStep, dynamic context = null)
         {
             return QuerySet<T>(commandString, null, offset, postStep, context);
         }

@@ -76,7 +76,7 @@ namespace SuperTicker.Tests.SqlDataTools
                     Assert.Equal(new object[] { "3:a?", "4:b?" }, db.QuerySet(ids, "@n", name, 3, pathOf, "?").ToArray());
                     Assert.Equal(new[] { "0:a", "1:b" }, db.QuerySet<string>(ids, P("@n", name), 0, typedPathOf));
                     // The form the publish control lists projects with: no parameters, no post step.
-                    Assert.Contains(db.QuerySet<dynamic>("SELECT name FROM project"), x => x.name == name);
+                    Assert.Contains(db.QuerySet("SELECT name FROM project"), x => x.name == name);
                 }
                 finally { db.Execute("DELETE FROM project WHERE name=@n", P("@n", name)); }
             }
