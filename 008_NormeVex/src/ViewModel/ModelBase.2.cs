@@ -95,8 +95,9 @@ namespace NormeVex.ViewModel
                 try
                 {
                     // Blocks until the UI thread has run the action; an exception thrown by the
-                    // action is rethrown here.
-                    dispatcher.Invoke(action);
+                    // action is rethrown here. The call sits in a lambda so that Mono, whose WindowsBase
+                    // lacks Invoke(Action), can still compile this method for the inline path.
+                    new Action(() => dispatcher.Invoke(action))();
                 }
                 catch (TaskCanceledException)
                 {
