@@ -12,8 +12,8 @@ namespace NormeVex
         }
 
         /// <summary>
-        /// Lets a client stand wherever T is expected. The result is this client's channel, usable
-        /// only while the client is open.
+        /// The result is this client's channel, usable only while the client is open. C# never
+        /// applies a user-defined conversion to an interface, so for a contract interface use Proxy.
         /// </summary>
         public static implicit operator T(WCFClient<T> client)
         {
