@@ -63,6 +63,7 @@ namespace SuperTicker.Tests.NormeVex
             Assert.Equal(3, merged.Count);
             Assert.Throws<ArgumentException>(() => merged.Add(new CustomDynamic { { "E", "2" } }));
             Assert.Throws<InvalidOperationException>(() => new CustomDynamic { { "n", 1 } }.Flatten());
+            Assert.Throws<ArgumentException>(() => new CustomDynamic(new Dictionary<string, object> { { "a", "1" }, { "A", "2" } }));
         }
 
         [Fact]

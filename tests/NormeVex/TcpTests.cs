@@ -87,6 +87,7 @@ namespace SuperTicker.Tests.NormeVex
                 Assert.Equal(new[] { "client False", "server True" }, heard.OrderBy(x => x));
                 serverSide.Dispose();
             }
+            Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => new TcpClient("127.0.0.1", port, false)); // nobody listens now
         }
     }
 }

@@ -56,6 +56,10 @@ namespace SuperTicker.Tests.NormeVex
                 File.SetLastWriteTime(Path.Combine(folder, "new.bin"), DateTime.Now.AddDays(-2));
                 Assert.False(rebuilt.TryGetItem("new", DateTime.MinValue, out value)); // older than the cache's cutoff
                 Assert.True(rebuilt.Remove("new"));
+                rebuilt.Add("w1", new byte[] { 1 });
+                rebuilt.Add("w2", new byte[] { 2 });
+                Assert.False(rebuilt.TryGetItem("w?", DateTime.MinValue, out value)); // a wildcard key matching several removes them all
+                Assert.Empty(Directory.GetFiles(folder, "w*"));
             }
             finally { Directory.Delete(root, true); }
         }
@@ -68,6 +72,7 @@ namespace SuperTicker.Tests.NormeVex
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(prefix);
+                listener.AuthenticationSchemeSelectorDelegate = r => r.Url.AbsolutePath == "/secure" ? AuthenticationSchemes.Basic : AuthenticationSchemes.Anonymous;
                 listener.Start();
                 string contentType = null;
                 var serving = new Thread(() =>
@@ -79,7 +84,7 @@ namespace SuperTicker.Tests.NormeVex
                             var ctx = listener.GetContext();
                             contentType = ctx.Request.ContentType;
                             ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
-                            var body = Encoding.UTF8.GetBytes("hello " + ctx.Request.Url.AbsolutePath);
+                            var body = Encoding.UTF8.GetBytes("hello " + ctx.Request.Url.AbsolutePath + (ctx.User == null ? "" : " " + ctx.User.Identity.Name));
                             ctx.Response.OutputStream.Write(body, 0, body.Length);
                             ctx.Response.Close();
                         }
@@ -94,6 +99,9 @@ namespace SuperTicker.Tests.NormeVex
                 Assert.Equal("hello /b", HttpRequest.ReadResponse(HttpRequest.Get(prefix + "b")));
                 Assert.Null(HttpRequest.Get(prefix + "missing"));
                 Assert.Equal(string.Empty, HttpRequest.ReadResponse(null));
+                Assert.Null(HttpRequest.SendRequest(prefix + "secure")); // 401 without credentials
+                Assert.Equal("hello /secure user", HttpRequest.SendRequest(prefix + "secure", "GET", "user", "pw"));
+                Assert.Equal("hello /secure user", HttpRequest.ReadResponse(HttpRequest.Get(prefix + "secure", "user")));
                 listener.Stop();
             }
         }
@@ -116,6 +124,9 @@ namespace SuperTicker.Tests.NormeVex
                 var plugins = NvReflection.LoadPlugins<IServiceProvider>(folder);
                 Assert.Equal(new[] { "Good" }, plugins.Select(p => p.GetType().Name));
                 Assert.Empty(NvReflection.LoadPlugins<IServiceProvider>(folder, "*.none"));
+
+                File.WriteAllText(Path.Combine(folder, "bad-plugin.dll"), "not an assembly"); // one bad file stops the load
+                Assert.ThrowsAny<BadImageFormatException>(() => NvReflection.LoadPlugins<IServiceProvider>(folder));
 
                 var found = NvReflection.FindFunctions(plugins[0].GetType().Assembly, new[] { typeof(string), typeof(int) });
                 Assert.Equal(new[] { "Good.Handle" }, found.Select(m => m.DeclaringType.Name + "." + m.Name).Distinct());
