@@ -6,6 +6,7 @@ using Xunit;
 
 namespace SuperTicker.Tests.NormeVex
 {
+    [Collection("WCF")]
     public class WcfClientTests
     {
         [ServiceContract(CallbackContract = typeof(IEchoCallback))]
@@ -39,6 +40,17 @@ namespace SuperTicker.Tests.NormeVex
 
         [Fact]
         public void DuplexClientCallsTheServiceAndHearsItsCallback()
+        {
+            // Mono's WCF leaves a TransactionScope on the thread that opens a host or client, which
+            // would take over that thread's later MySQL connections, so it gets a thread of its own.
+            Exception error = null;
+            var thread = new System.Threading.Thread(() => { try { CallAndHear(); } catch (Exception ex) { error = ex; } });
+            thread.Start();
+            thread.Join();
+            if (error != null) throw error;
+        }
+
+        static void CallAndHear()
         {
             var binding = new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(30), ReceiveTimeout = TimeSpan.FromMinutes(5) };
             var address = string.Format("net.tcp://127.0.0.1:{0}/echo", TcpTests.FreePort());
