@@ -1,4 +1,5 @@
 using System;
+using NormeVex.SqlDataTools;
 
 namespace SuperTicker.Tests
 {
@@ -15,6 +16,8 @@ namespace SuperTicker.Tests
 
         public static string ConnectionString =>
             string.Format("server={0};port={1};user id={2};password={3};database={4}", Server, Port, User, Password, Database);
+
+        public static DataInstance Db() => new DataInstance(Server, Port, User, Password, Database);
 
         private static string Get(string name, string fallback)
         {

@@ -15,7 +15,6 @@ namespace SuperTicker.Tests.Chameleon
     /// </summary>
     public class AccessTests
     {
-        static DataInstance Db() => new DataInstance(TestDatabase.Server, TestDatabase.Port, TestDatabase.User, TestDatabase.Password, TestDatabase.Database);
 
         static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
 
@@ -52,7 +51,7 @@ namespace SuperTicker.Tests.Chameleon
         public void UpdateProjectInsertsThenUpdatesOneRowPerNameAndHub()
         {
             var name = Unique("prj");
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
                 try
                 {
                     var project = new Project { Name = name, Path = @"C:\gfx\show.xpf", Details = "first", PublishedBy = "ann", PublishedFrom = "pc1", Format = "ST 3.0" };
@@ -88,7 +87,7 @@ namespace SuperTicker.Tests.Chameleon
         {
             var name = Unique("zon");
             var background = new Template { Name = "background", Type = "background" };
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
             {
                 var pid = Access.UpdateProject(db, new Project { Name = name }).Value;
                 try
@@ -120,7 +119,7 @@ namespace SuperTicker.Tests.Chameleon
         {
             var name = Unique("scn");
             Template news = Topic("News", "news"), weather = Topic("Weather", "weather"), background = new Template { Name = "background", Type = "background" };
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
             {
                 var pid = Access.UpdateProject(db, new Project { Name = name }).Value;
                 try
@@ -153,7 +152,7 @@ namespace SuperTicker.Tests.Chameleon
         {
             var name = Unique("ast");
             var hub = new Random().Next(100000, 999999);
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
             {
                 var free = Insert(db, "INSERT INTO channel (hubID) VALUES (NULL)");
                 var hubbed = Insert(db, "INSERT INTO channel (hubID) VALUES (@p0)", hub);
@@ -199,7 +198,7 @@ namespace SuperTicker.Tests.Chameleon
         {
             var name = Unique("del");
             const string rows = "SELECT (SELECT COUNT(*) FROM project WHERE ID=@p0) + (SELECT COUNT(*) FROM `show` WHERE projectID=@p0) + (SELECT COUNT(*) FROM show_scene WHERE showID IN (@p1, @p2)) + (SELECT COUNT(*) FROM rundown_set WHERE projectID=@p0)";
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
             {
                 // The same name under a hub is another project and stays.
                 var kept = Access.UpdateProject(db, new Project { Name = name, HubId = 5 }).Value;

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using MineRia;
 using UpdateServerStub;
 using Xunit;
@@ -10,19 +8,10 @@ namespace SuperTicker.Tests.MineRia
     {
         const string Product = "SuperTicker Gears";
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void AnswersFromTheUpdateServerSayWhetherTheVersionIsTheLatest()
         {
-            var port = FreePort();
+            var port = NormeVex.TcpTests.FreePort();
             using (new UpdateServer(port))
             {
                 CheckForUpdates.URL = "http://127.0.0.1:" + port + "/productinfo/{0}";
@@ -43,7 +32,7 @@ namespace SuperTicker.Tests.MineRia
         [Fact]
         public void AnUnreachableServerGivesFalseAndEmptyStrings()
         {
-            CheckForUpdates.URL = "http://127.0.0.1:" + FreePort() + "/productinfo/{0}";
+            CheckForUpdates.URL = "http://127.0.0.1:" + NormeVex.TcpTests.FreePort() + "/productinfo/{0}";
             Assert.False(CheckForUpdates.IsUpToDate(Product, "2.4.1"));
             Assert.Equal("", CheckForUpdates.GetCurrentVersion(Product));
             Assert.Equal("", CheckForUpdates.GetInstallerURL(Product));

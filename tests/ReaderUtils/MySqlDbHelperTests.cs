@@ -58,7 +58,7 @@ namespace SuperTicker.Tests.ReaderUtils
             Sql("INSERT INTO smc_preferences (KeyGroupName, KeyName, KeyValue) VALUES (@p0, 'Server', '127.0.0.1'), (@p0, 'Port', '8080')", group);
             try
             {
-                var address = new Uri("http://127.0.0.1:" + SqlDataTools.DataInstanceTests.FreePort() + "/RemotePreferences");
+                var address = new Uri("http://127.0.0.1:" + NormeVex.TcpTests.FreePort() + "/RemotePreferences");
                 // Mono's WCF leaves a TransactionScope on the thread that opens a host or client, which
                 // would take over that thread's later MySQL connections, so they get a thread of their own.
                 var items = (await Task.Factory.StartNew(() => GetKeys(address), TaskCreationOptions.LongRunning)).Where(x => x.KeyGroupName == group);

@@ -78,7 +78,7 @@ namespace SuperTicker.Tests.ReaderUtils
                 results[2] = status.HeartBeat(false, "stopped", 5);
                 results[3] = Row(rows, ReaderHelper.AppName);
 
-                var down = new AgentStatus("127.0.0.1", SqlDataTools.DataInstanceTests.FreePort(), db, TestDatabase.User, TestDatabase.Password);
+                var down = new AgentStatus("127.0.0.1", NormeVex.TcpTests.FreePort(), db, TestDatabase.User, TestDatabase.Password);
                 results[4] = down.HeartBeat(true, "", 5);
                 results[5] = down.errMsg;
                 var other = new AgentStatus(string.Format("server={0};port={1};user id={2};password={3};database=information_schema",

@@ -8,7 +8,6 @@ namespace SuperTicker.Tests.SqlDataTools
 {
     public class DataInstanceTests
     {
-        static DataInstance Db() => new DataInstance(TestDatabase.Server, TestDatabase.Port, TestDatabase.User, TestDatabase.Password, TestDatabase.Database);
 
         static Tuple<string, object>[] P(string name, object value) => new[] { Tuple.Create(name, value) };
 
@@ -24,7 +23,7 @@ namespace SuperTicker.Tests.SqlDataTools
         [Fact]
         public void ExecuteThenQueryFormsAndReaderExtensionsReadTheRowsBack()
         {
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
             {
                 var name = AddProjects(db);
                 try
@@ -60,7 +59,7 @@ namespace SuperTicker.Tests.SqlDataTools
         [Fact]
         public void PostStepsGetOffsetIndexAndContextAndMayQueryThroughTheSameInstance()
         {
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
             {
                 var name = AddProjects(db);
                 try
@@ -88,8 +87,8 @@ namespace SuperTicker.Tests.SqlDataTools
             var name = "sdt-" + Guid.NewGuid();
             const string count = "SELECT COUNT(*) FROM project WHERE name=@n";
             const string insert = "INSERT INTO project (name) VALUES (@n)";
-            using (var db = Db())
-            using (var other = Db())
+            using (var db = TestDatabase.Db())
+            using (var other = TestDatabase.Db())
             {
                 try
                 {
@@ -111,7 +110,7 @@ namespace SuperTicker.Tests.SqlDataTools
         [Fact]
         public void TableAndFieldExistReportTheSchema()
         {
-            using (var db = Db())
+            using (var db = TestDatabase.Db())
             {
                 Assert.True(db.TableExists("project"));
                 Assert.False(db.TableExists("no_such_table"));
@@ -125,22 +124,13 @@ namespace SuperTicker.Tests.SqlDataTools
         public void AnUnreachableServerGivesZeroAndNull()
         {
             Assert.Contains("Connect Timeout=30;", DataInstance.CreateConnectionString("h", 1, "u", "p", "d", 30000));
-            using (var db = new DataInstance("127.0.0.1", FreePort(), TestDatabase.User, TestDatabase.Password, TestDatabase.Database, 5))
+            using (var db = new DataInstance("127.0.0.1", NormeVex.TcpTests.FreePort(), TestDatabase.User, TestDatabase.Password, TestDatabase.Database, 5))
             {
                 Assert.Equal(0, db.Execute("DELETE FROM project WHERE ID=0"));
                 Assert.Null(db.QuerySingle("SELECT 1"));
                 Assert.Null(db.QueryValue("SELECT 1"));
                 Assert.Null(db.QuerySet("SELECT 1"));
             }
-        }
-
-        internal static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 
@@ -156,7 +146,7 @@ namespace SuperTicker.Tests.SqlDataTools
                 Assert.True(GlobalDataInstance.Test());
                 using (var before = new GlobalDataInstance())
                 {
-                    GlobalDataInstance.UpdateServer("127.0.0.1", DataInstanceTests.FreePort(), TestDatabase.User, TestDatabase.Password, "superticker_gone", 5);
+                    GlobalDataInstance.UpdateServer("127.0.0.1", NormeVex.TcpTests.FreePort(), TestDatabase.User, TestDatabase.Password, "superticker_gone", 5);
                     Assert.False(GlobalDataInstance.Test());
                     Assert.Equal("superticker_gone", GlobalDataInstance.GlobalDatabase);
                     using (var after = new GlobalDataInstance())
