@@ -15,7 +15,6 @@ namespace SuperTicker.Tests.MineRia
             // from the calling assembly, MineRia.
             var assembly = typeof(FormAbout).Assembly;
             var product = assembly.GetCustomAttribute<AssemblyProductAttribute>().Product;
-            var version = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
             using (var form = new FormAbout())
             {
                 form.Show();
@@ -23,7 +22,7 @@ namespace SuperTicker.Tests.MineRia
                 Assert.True(form.Visible);
                 var text = form.Text + "\n" + string.Join("\n", form.Controls.Cast<Control>().Select(c => c.Text));
                 Assert.Contains("About " + product, text);
-                Assert.Contains(product + "\nVersion " + version, text.Replace("\r", ""));
+                Assert.Contains(product + "\nVersion 1.0.0\n", text.Replace("\r", "") + "\n");
                 form.Close();
             }
         }

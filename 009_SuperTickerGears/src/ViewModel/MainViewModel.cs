@@ -167,7 +167,7 @@ namespace SuperTicker.Gears.ViewModel {
         }
 
         public async void DoPublish() {
-            if (this.PublisherModel != null) {
+            if (this.PublisherModel != null && this.SelectedProject != null) {
                 try {
                     this.ProgressText = "Publishing {0} to {1}...".Format(this.SelectedProject.Name, Settings.DatabaseSettings.BackingStore.CurrentServerName);
                     this.IsBusy = true;
