@@ -34,12 +34,14 @@ namespace SuperTicker.Tests.GarmeDex
             var copy = new DatabaseSettingsModel(model);
             copy.CurrentServer = copy.Servers[0];
             copy.CurrentServer.Password = "new";
+            copy.CurrentServer.Port = 9999;
             Assert.Equal("B", model.CurrentServer.Name);
+            Assert.Equal(new object[] { 3306, "pa" }, new object[] { model.Servers[0].Port, model.Servers[0].Password });
 
             model.Apply(copy);
             Assert.Equal("A", model.CurrentServer.Name);
             var current = model.BackingStore.GetCurrentServer();
-            Assert.Equal(new object[] { "127.0.0.1", 3306, "superticker", "u", "new", 15 },
+            Assert.Equal(new object[] { "127.0.0.1", 9999, "superticker", "u", "new", 15 },
                 new object[] { current.Server, current.Port, current.Database, current.User, current.Password, current.Timeout });
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using NormeVex;
 using NormeVex.Collections;
+using NormeVex.Extensions;
 using NormeVex.ViewModel;
 
 namespace GarmeDex.WPF.ViewModel
@@ -24,8 +25,7 @@ namespace GarmeDex.WPF.ViewModel
         public void Apply(DatabaseSettings source)
         {
             CurrentServerName = source.CurrentServerName;
-            Servers = new ServerSettings[source.Servers.Length];
-            source.Servers.CopyTo(Servers, 0);
+            Servers = source.Servers.CloneSubArray(0, source.Servers.Length);
         }
 
         public ServerSettings[] Servers { get; set; }
@@ -149,7 +149,7 @@ namespace GarmeDex.WPF.ViewModel
     }
 
     [Serializable]
-    public class ServerSettings : Serializable, ISettings
+    public class ServerSettings : Serializable, ISettings, ICloneable
     {
         private static readonly byte[] Key = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         private static readonly byte[] Vector = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
@@ -173,6 +173,13 @@ namespace GarmeDex.WPF.ViewModel
                 return decrypted != null ? Encoding.Unicode.GetString(decrypted) : null;
             }
             set { SecurePassword = string.IsNullOrEmpty(value) ? null : Crypto.Encrypt(Encoding.Unicode.GetBytes(value)); }
+        }
+
+        public object Clone()
+        {
+            var copy = (ServerSettings)MemberwiseClone();
+            copy.SecurePassword = (byte[])SecurePassword?.Clone();
+            return copy;
         }
 
         public IList<object> RemoveBeforeSave()
