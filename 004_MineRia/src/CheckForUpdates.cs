@@ -188,7 +188,12 @@ namespace MineRia
             // GetDownloadString.
             request.Timeout = 10000; // Timeout is in milliseconds (10 seconds).
 
-            using (var response = await request.GetResponseAsync().ConfigureAwait(false))
+            // Timeout holds only for GetResponse, so the asynchronous request is aborted once it
+            // has passed; the await below then throws.
+            var responseTask = request.GetResponseAsync();
+            if (await Task.WhenAny(responseTask, Task.Delay(request.Timeout)).ConfigureAwait(false) != responseTask)
+                request.Abort();
+            using (var response = await responseTask.ConfigureAwait(false))
             using (var stream = response.GetResponseStream())
             {
                 // The body is always decoded as UTF-8.

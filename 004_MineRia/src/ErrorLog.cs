@@ -122,6 +122,9 @@ namespace MineRia
                     // previous day's file gets its last entries and its handle is released.
                     m_writer.Flush();
                     m_writer.Close();
+                    // Dropped before the new file opens, so a file that cannot be opened now is
+                    // opened on the next call instead of writing to the closed writer.
+                    m_writer = null;
                     m_writer = new StreamWriter(Path.Combine(logFolder, logname), true);
                     m_logFile = logname;
                 }
@@ -171,37 +174,42 @@ namespace MineRia
         // Note: this function will overwrite the current log file with blank.
         public static void ClearCurrentLog()
         {
-            try
+            // The writer is replaced under the lock that Log writes under.
+            lock (m_msgsList.SyncRoot)
             {
-                string logFolder = LogFolder;
-                if (Directory.Exists(logFolder) == false)
-                    Directory.CreateDirectory(logFolder);
+                try
+                {
+                    string logFolder = LogFolder;
+                    if (Directory.Exists(logFolder) == false)
+                        Directory.CreateDirectory(logFolder);
 
-                string logname = makeLogFileName();
+                    string logname = makeLogFileName();
 
-                if (m_writer == null)
-                {
-                    // append is false here, so the current day's file is truncated to empty rather
-                    // than appended to.
-                    m_writer = new StreamWriter(Path.Combine(logFolder, logname), false);
-                    m_logFile = logname;
+                    if (m_writer == null)
+                    {
+                        // append is false here, so the current day's file is truncated to empty rather
+                        // than appended to.
+                        m_writer = new StreamWriter(Path.Combine(logFolder, logname), false);
+                        m_logFile = logname;
+                    }
+                    else
+                    {
+                        // The open writer is always replaced, even when it points at the same file, so
+                        // that the file can be reopened for truncation.
+                        m_writer.Flush();
+                        m_writer.Close();
+                        m_writer = null;
+                        m_writer = new StreamWriter(Path.Combine(logFolder, logname), false);
+                        m_logFile = logname;
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    // The open writer is always replaced, even when it points at the same file, so
-                    // that the file can be reopened for truncation.
-                    m_writer.Flush();
-                    m_writer.Close();
-                    m_writer = new StreamWriter(Path.Combine(logFolder, logname), false);
-                    m_logFile = logname;
-                }
-            }
-            catch (Exception e)
-            {
-                if (m_writer != null)
-                {
-                    m_writer.WriteLine("Error: Exception caught in ErrorLog.ClearCurrentLog - " + e.Message);
-                    m_writer.Flush();
+                    if (m_writer != null)
+                    {
+                        m_writer.WriteLine("Error: Exception caught in ErrorLog.ClearCurrentLog - " + e.Message);
+                        m_writer.Flush();
+                    }
                 }
             }
         }
@@ -715,12 +723,16 @@ namespace MineRia
 						// only wraps from 1000 to 1.
 						m_nEmailErrCount++;            // Account for the possibility of continuous errors by trunc at 1000
 						if (m_nEmailErrCount > 1000) m_nEmailErrCount = 1;
-						createLogFile();
-						if (m_writer != null)
+						// The shared writer is opened and written under the lock that Log writes under.
+						lock (m_msgsList.SyncRoot)
 						{
-							strMsg = DateTime.Today.ToShortDateString() + ' ' + DateTime.Now.ToString("H:mm:ss") + ' ' + strMsg;
-							m_writer.WriteLine(strMsg);
-							m_writer.Flush();
+							createLogFile();
+							if (m_writer != null)
+							{
+								strMsg = DateTime.Today.ToShortDateString() + ' ' + DateTime.Now.ToString("H:mm:ss") + ' ' + strMsg;
+								m_writer.WriteLine(strMsg);
+								m_writer.Flush();
+							}
 						}
 					}
 				}
@@ -737,6 +749,13 @@ namespace MineRia
         //  This function is completed for background worker thread
         static private void bkwkr_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A message queued after the worker found the queue empty, while it still counted as
+            // busy, is sent by a new run; the worker is no longer busy here.
+            var worker = m_bkwrMail;
+            lock (m_smtpList.SyncRoot)
+            {
+                if (worker != null && m_smtpList.Count > 0 && worker.IsBusy != true) worker.RunWorkerAsync();
+            }
         }
 
         // Summary:
@@ -749,12 +768,13 @@ namespace MineRia
                 lock (m_smtpList.SyncRoot)
                 {
                     m_smtpList.Add(msg);
-                }
 
-                // activate background thread 
-                // if the activated thread is busy it will find email in the list on its next run
-                // if the activated thread is not busy it will start running and find the email in the list 
-                if (m_bkwrMail.IsBusy != true) m_bkwrMail.RunWorkerAsync();
+                    // activate background thread 
+                    // if the activated thread is busy it will find email in the list on its next run,
+                    // or bkwkr_RunWorkerCompleted starts it again
+                    // if the activated thread is not busy it will start running and find the email in the list 
+                    if (m_bkwrMail.IsBusy != true) m_bkwrMail.RunWorkerAsync();
+                }
             }
         }
         // Summary:
@@ -875,8 +895,8 @@ namespace MineRia
                 {
                     // TryEnter with zero wait makes sure only one work item delivers at a time;
                     // the others return at once, since the item holding the lock keeps draining
-                    // until the queue is empty.
-                    if (Monitor.TryEnter(sendMutex, 0))
+                    // until the queue is empty, and looks again once it has let go.
+                    while (Monitor.TryEnter(sendMutex, 0))
                     {
                         try
                         {
@@ -900,6 +920,13 @@ namespace MineRia
                             // Exiting in finally releases the lock even when a handler throws, so
                             // later items can still deliver.
                             Monitor.Exit(sendMutex);
+                        }
+                        // An entry queued while the lock was still held found it taken; it is
+                        // delivered by going round again.
+                        lock (queueLock)
+                        {
+                            if (MessageQueue.Count == 0)
+                                break;
                         }
                     }
                 });

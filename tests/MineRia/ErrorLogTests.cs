@@ -100,6 +100,37 @@ namespace SuperTicker.Tests.MineRia
         }
 
         [Fact]
+        public void ADaysFileThatCannotBeOpenedOnceIsOpenedByTheNextLog()
+        {
+            ErrorLog.SetLogFilter(ErrorLogType.eInfo);
+            var folder = ErrorLog.LogFolder;
+            ErrorLog.LogFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var day = DateTime.Today.ToString("MM-dd-yyyy") + ".log";
+            var kept = "kept " + Guid.NewGuid();
+            try
+            {
+                ErrorLog.Log("with pid");
+                Directory.CreateDirectory(Path.Combine(ErrorLog.LogFolder, day)); // the day's file can't be opened
+                ErrorLog.LogFileUsePID = false;
+                ErrorLog.ClearCurrentLog();
+                ErrorLog.LogFileUsePID = true;
+                ErrorLog.Log("with pid again");
+                ErrorLog.LogFileUsePID = false;
+                ErrorLog.Log("lost");
+                Directory.Delete(Path.Combine(ErrorLog.LogFolder, day));
+                ErrorLog.Log(kept);
+                Assert.Contains(kept, Read(day));
+            }
+            finally
+            {
+                ErrorLog.LogFileUsePID = true;
+                Directory.Delete(ErrorLog.LogFolder, true);
+                ErrorLog.LogFolder = folder;
+                ErrorLog.Log("back in " + folder);
+            }
+        }
+
+        [Fact]
         public void ListenersReceiveTheLoggedMessagesInBatches()
         {
             ErrorLog.SetLogFilter(ErrorLogType.eError | ErrorLogType.eWarning);

@@ -7,6 +7,7 @@ using System.Threading ;
 using System.Net.Security;
 using System.Security.Authentication;	
 using System.Security.Cryptography.X509Certificates;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
@@ -17,6 +18,8 @@ namespace MineRia.Net
     {
         private Thread readThread;
         private ManualResetEvent abortEvent = null;
+        private readonly object threadLock = new object();
+        private volatile bool connecting = false;
 
         SslStream sslStream = null;
 
@@ -81,13 +84,19 @@ namespace MineRia.Net
         {
 			ErrorLog.Log(ErrorLogType.eDebug, "BLTcpClient.StopReadThread", "Function called.");
 			// If the thread isn't running because it didn't connect properly then volunteer to clear up and return
-			if (readThread != null)
+			var thread = readThread;
+			if (thread != null)
 			{
-				abortEvent.Set();
-				// The read thread cleans up after itself when it is the caller
-				if (readThread != Thread.CurrentThread)
+				// The read thread may clean up after itself meanwhile, so the event is set under
+				// the lock its cleanup takes
+				lock (threadLock)
 				{
-					readThread.Join();
+					if (abortEvent != null) abortEvent.Set();
+				}
+				// The read thread cleans up after itself when it is the caller
+				if (thread != Thread.CurrentThread)
+				{
+					thread.Join();
 					OnReadCompletion();
 				}
 			}
@@ -98,11 +107,14 @@ namespace MineRia.Net
         /// </summary>
         void OnReadCompletion()
         {
-            readThread = null;
-            if (abortEvent != null)
+            lock (threadLock)
             {
-                abortEvent.Close();
-                abortEvent = null;
+                readThread = null;
+                if (abortEvent != null)
+                {
+                    abortEvent.Close();
+                    abortEvent = null;
+                }
             }
         }
 
@@ -222,7 +234,6 @@ namespace MineRia.Net
         /// </summary>
 		public override bool Connect(string hostName, int port )
         {
-            string x = ResolveHost(hostName);
 			ErrorLog.Log(ErrorLogType.eDebug, "BLTcpClient.Connect", "Function called.");
 			LastError = "";
 			if (Client == null)
@@ -233,10 +244,13 @@ namespace MineRia.Net
 			{
 				try
 				{
+                    // The read thread leaves the stream to the handshake and login below
+                    connecting = true;
                     // Validate the hosname address family, we can only support IPV4
                     
                     if (!IPAddress.TryParse(hostName, out var ipAddress))
 					{
+						string x = ResolveHost(hostName);
 						IPAddress[] ipaddress = Dns.GetHostAddresses(hostName);
 						if (ipaddress != null)
 						{
@@ -272,7 +286,7 @@ namespace MineRia.Net
 						{
 							sslStream = new SslStream(Client.GetStream());
 
-							string serverName = ipAddress.ToString();
+							string serverName = hostName;
 
 							sslStream.AuthenticateAsClient(serverName);
 
@@ -283,6 +297,7 @@ namespace MineRia.Net
 							sslStream.Write(Encoding.ASCII.GetBytes(string.Format("PASS {0}\r\n", Password)));
 							sslStream.Read(ssl_buf, 0, ssl_buf.Length);
 						}
+						connecting = false;
 						Host = hostName;
 						Port = port;
 						return true;
@@ -290,6 +305,7 @@ namespace MineRia.Net
 				}
 				catch (Exception ex)
 				{
+					connecting = false;
 					LastError = "Connect failed - " + ex.Message;
 					return false;
 				}
@@ -380,15 +396,16 @@ namespace MineRia.Net
                 do
                 {
                     var localClient = Client; // store in case of thread overlap
-					if (localClient != null && localClient.Connected && localClient.Client.Poll(1, SelectMode.SelectRead) && localClient.Client.Available == 0)
+					if (localClient != null && localClient.Connected && localClient.Client.Poll(1, SelectMode.SelectRead) && localClient.Client.Available == 0 && !connecting)
 					{
 						// If the remote host has closed the connection, we need to stop our thread and also free up our
 						// network connection
 						break;
 					}
 
-					// data available?
-					if (localClient != null && localClient.Connected && localClient.Client.Available > 0)
+					// data available? Not while Connect owns the stream for the handshake and login;
+					// connecting is set before any byte can arrive, so it is read last
+					if (localClient != null && localClient.Connected && localClient.Client.Available > 0 && !connecting)
                     {
                         var stream = GetStream();
                         if (DataAvailable != null)
@@ -396,7 +413,7 @@ namespace MineRia.Net
 							if (ReceiveBinaryDataObjects)
 							{
 								// Read data stream
-								var formatter = new BinaryFormatter();
+								var formatter = new BinaryFormatter { Binder = new BinaryDataObjectBinder() };
 								if (formatter != null)
 								{
 									var message = formatter.Deserialize(stream);
@@ -477,6 +494,25 @@ namespace MineRia.Net
 					return null;
 				}
 			}
+        }
+    }
+
+    /// <summary>
+    /// Lets the formatter read only the program's own types (those outside the global assembly
+    /// cache) and plain values, so bytes from the network cannot make it build framework types.
+    /// Throws for any other type: a null result would make the formatter load the type itself.
+    /// </summary>
+    class BinaryDataObjectBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName, true);
+            Type element = type;
+            while (element.IsArray) element = element.GetElementType();
+            if (!element.Assembly.GlobalAssemblyCache || element.IsPrimitive || element.IsEnum || element == typeof(string)
+                || element == typeof(decimal) || element == typeof(DateTime) || element == typeof(TimeSpan) || element == typeof(Guid))
+                return type;
+            throw new SerializationException("Type " + typeName + " may not be read from the network.");
         }
     }
 

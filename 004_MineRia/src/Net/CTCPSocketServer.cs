@@ -135,20 +135,25 @@ namespace MineRia.Net
         /// <returns></returns>
         public bool Stop()
         {
-            // Kill all clients
-            connections.ForEach(x =>
+            // Kill all clients; a copy is walked, as a client's read thread removes it from the
+            // list under the lock when it stops
+            List<BLTcpClient> clients;
+            lock (connections) clients = connections.ToList();
+            clients.ForEach(x =>
             {
                 if (x.IsConnected)
                 {
                     x.Disconnect(false);
                 }
             });
-            connections.Clear();
+            lock (connections) connections.Clear();
             
-            if (mthrServer != null)
+            // The listen thread clears mthrServer when it ends, so it is joined through a copy
+            var thread = mthrServer;
+            if (thread != null)
             {
                 abortEvent.Set();
-                mthrServer.Join();
+                thread.Join();
                 CleanupThread();
                 return true;
             }
@@ -179,9 +184,12 @@ namespace MineRia.Net
         public bool SendAll(string data, Encoding encoding)
         {
             bool ret = true;
-            foreach (var connection in connections)
+            lock (connections)
             {
-                ret &= Send(connection, data, encoding);
+                foreach (var connection in connections)
+                {
+                    ret &= Send(connection, data, encoding);
+                }
             }
             return ret;
         }
@@ -195,9 +203,12 @@ namespace MineRia.Net
         public bool SendAll(byte[] data, int offset=0, int length=-1)
         {
             bool ret = true;
-            foreach (var connection in connections)
+            lock (connections)
             {
-                ret &= Send(connection, data, offset, length);
+                foreach (var connection in connections)
+                {
+                    ret &= Send(connection, data, offset, length);
+                }
             }
             return ret;
         }
@@ -209,9 +220,12 @@ namespace MineRia.Net
         public bool SendAll (object data )
         {
             bool ret = true;
-            foreach (var connection in connections)
+            lock (connections)
             {
-                ret &= Send(connection, data);
+                foreach (var connection in connections)
+                {
+                    ret &= Send(connection, data);
+                }
             }
             return ret;
         }
@@ -272,6 +286,7 @@ namespace MineRia.Net
 					var stream = tcpClient.GetStream();
 					if (stream != null && stream.CanWrite)
 					{
+                        if (length < 0) length = data.Length - offset;
                         if (!SendRawData)
 						{
 							// if we don;t supply a header then we need to advise the read
@@ -283,9 +298,9 @@ namespace MineRia.Net
 							{
 								stream.Write(Header, 0, Header.Length);
 							}
-							stream.Write(BitConverter.GetBytes((long)data.Length), 0, 8);
+							stream.Write(BitConverter.GetBytes((long)length), 0, 8);
 						}
-						stream.Write(data, offset, length < 0 ? data.Length : length);
+						stream.Write(data, offset, length);
 						ret = true;
 					}
                 }
@@ -393,14 +408,17 @@ namespace MineRia.Net
 
                     // Disconnected by the remote host
                     // Remove ourselves from the tracking list and dispose of the connection
-                    var remove = connections.FirstOrDefault(x => x.Client == ret.Client);
-                    if (remove != null)
+                    lock (connections)
                     {
-                        connections.Remove(remove);
-                        remove.Dispose();
+                        var remove = connections.FirstOrDefault(x => x.Client == ret.Client);
+                        if (remove != null)
+                        {
+                            connections.Remove(remove);
+                            remove.Dispose();
+                        }
                     }
                 };
-                connections.Add(ret);
+                lock (connections) connections.Add(ret);
 
                 Connected?.Invoke(this, new ConnectedEventArgs { Client = ret });
             }
