@@ -193,7 +193,7 @@ namespace NormeVex
 
         public bool Remove(KeyValuePair<string, object> item)
         {
-            return BackingStore.Remove(item.Key);
+            return ((ICollection<KeyValuePair<string, object>>)BackingStore).Remove(item);
         }
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
@@ -304,9 +304,9 @@ namespace NormeVex
 
                     output.Add(prefix, str);
                 }
-                else if (val is Dictionary<string, object>)
+                else if (val is IDictionary<string, object>)
                 {
-                    var dic = (Dictionary<string, object>)val;
+                    var dic = (IDictionary<string, object>)val;
 
                     Flatten(prefix, dic, output);
                 }

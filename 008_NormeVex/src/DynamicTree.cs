@@ -117,6 +117,9 @@ namespace NormeVex
                 if (current.GetType().IsArray)
                 {
                     dynamic[] array = current as dynamic[];
+                    // A name without brackets (index -1) means slot 0, where a plain value is kept.
+                    if (index < 0)
+                        index = 0;
                     // Arrays only grow, and old slots are copied across. A smaller index writes in
                     // place.
                     if (array.Length <= index)
@@ -182,6 +185,9 @@ namespace NormeVex
             if (val.GetType().IsArray)
             {
                 dynamic[] array = val as dynamic[];
+                // As in AddValue, a name without brackets means slot 0.
+                if (index < 0)
+                    index = 0;
                 if (array.Length <= index)
                 {
                     dynamic[] newArray = new dynamic[index + 1];

@@ -185,7 +185,8 @@ namespace NormeVex
                 {
                     // Good reference on how to check the socket state. From http://stackoverflow.com/questions/722240/instantly-detect-client-disconnection-from-server-socket
                     //send operations will continue to succeed even after the client closes the connection (until the pipe fills up and hangs in which case it will throw a SocketException). That means you need a receive operation to gracefully detect a disconnected client.
-                    if (client.Connected && client.Client.Poll(10, SelectMode.SelectRead) && (client.Client.Available == 0))
+                    // A read or send that failed, e.g. on a reset, leaves Connected false: a disconnect too.
+                    if (!client.Connected || (client.Client.Poll(10, SelectMode.SelectRead) && (client.Client.Available == 0)))
                         return;
                     
                     sleepOverride = sleepTime;
@@ -196,7 +197,16 @@ namespace NormeVex
 
                         if (rFunc != null && !abort.WaitOne(0))
                         {
-                            rFunc(this);
+                            try
+                            {
+                                rFunc(this);
+                            }
+                            catch (IOException)
+                            {
+                                // A read cut short by a reset or close ends the watch as a disconnect
+                                // instead of an unhandled exception that ends the process.
+                                return;
+                            }
                             sleepOverride = 0;
                         }
                     }

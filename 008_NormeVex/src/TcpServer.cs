@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using MineRia;
 
 namespace NormeVex
 {
@@ -43,7 +44,26 @@ namespace NormeVex
                         AcceptedClientHandler hFunc = AcceptedClient;
 
                         if (hFunc != null)
-                            hFunc(factory.CreateClient(client, async));
+                        {
+                            // A failing factory or handler is logged and the connection closed, so
+                            // the server keeps listening and the process is not brought down.
+                            TcpClient accepted = null;
+                            try
+                            {
+                                accepted = factory.CreateClient(client, async);
+                                hFunc(accepted);
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.Log("TcpServer.Listen", ex);
+                                if (accepted != null)
+                                    accepted.Dispose();
+                                else
+                                    client.Close();
+                            }
+                        }
+                        else
+                            client.Close();
                     }
                     catch (Exception)
                     {

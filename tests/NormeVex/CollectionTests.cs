@@ -53,6 +53,16 @@ namespace SuperTicker.Tests.NormeVex
             first.Value = "11"; // no longer held
             items.Add(null);
             Assert.Equal(new[] { "a.Value", "B.Key" }, changes);
+
+            var later = new List<string>();
+            var held = new ObservableItemCollection<StringPair>(new List<StringPair> { first });
+            var copied = new ObservableItemCollection<StringPair>(new[] { first });
+            held.ItemPropertyChanged += (s, e) => later.Add("held");
+            copied.ItemPropertyChanged += (s, e) => later.Add("copied");
+            first.Value = "12"; // items given to the constructor are hooked
+            held.Clear();
+            first.Value = "13"; // Clear lets them go
+            Assert.Equal(new[] { "held", "copied", "copied" }, later);
         }
     }
 }

@@ -90,6 +90,11 @@ namespace SuperTicker.Tests.NormeVex
             Assert.Equal("y", root.v.w);
             Assert.Equal(new object[] { "old", null, "new" }, (object[])root.k);
             Assert.IsType<CustomDynamic>(root.empty.node);
+
+            Assert.True(tree.AddValue("k", "again")); // a name without brackets on an array means slot 0
+            Assert.True(tree.AddValue("rows.title", "r"));
+            Assert.Equal(new object[] { "again", null, "new" }, (object[])root.k);
+            Assert.Equal("r", ((dynamic)((object[])root.rows)[0]).title);
         }
 
         [Fact]

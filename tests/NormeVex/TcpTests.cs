@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -88,6 +89,35 @@ namespace SuperTicker.Tests.NormeVex
                 serverSide.Dispose();
             }
             Assert.ThrowsAny<System.Net.Sockets.SocketException>(() => new TcpClient("127.0.0.1", port, false)); // nobody listens now
+        }
+
+        [Fact]
+        public void AFailingHandlerLeavesTheServerListeningAndASendFailedOnAResetIsHeardAsADisconnect()
+        {
+            var port = FreePort();
+            var disconnects = new BlockingCollection<bool>();
+            var held = new BlockingCollection<TcpClient>();
+            var calls = 0;
+            using (var server = new TcpServer(port, false, 10))
+            {
+                server.AcceptedClient += c =>
+                {
+                    if (calls++ == 0) throw new InvalidOperationException("handler"); // logged; the server goes on
+                    c.Disconnected += (s, e) => disconnects.Add(e.OtherPartyInitiated);
+                    held.Add(c);
+                };
+                new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
+                var raw = new System.Net.Sockets.TcpClient("127.0.0.1", port);
+                TcpClient reader;
+                Assert.True(held.TryTake(out reader, Wait));
+                raw.LingerState = new System.Net.Sockets.LingerOption(true, 0);
+                raw.Close(); // a reset
+                Assert.ThrowsAny<IOException>(() => reader.SendUTF8("x")); // the failed send leaves Connected false
+                bool byPeer;
+                Assert.True(disconnects.TryTake(out byPeer, Wait));
+                Assert.True(byPeer);
+                reader.Dispose();
+            }
         }
     }
 }

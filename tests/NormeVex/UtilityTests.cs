@@ -2,6 +2,7 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -201,6 +202,13 @@ namespace SuperTicker.Tests.NormeVex
             Assert.Equal(Mode.On, XmlUtils.ReadAttribute(child, "mode", Mode.Off));
             Assert.Equal(Mode.Off, XmlUtils.ReadAttribute(child, "bad", Mode.Off));
             Assert.Equal(5, XmlUtils.ReadAttribute(root, "count", 5)); // no attributes at all
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // comma decimals, dot grouping
+                Assert.Equal(2.5, XmlUtils.ReadAttribute(child, "num", 1.0));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

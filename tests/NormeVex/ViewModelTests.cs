@@ -17,11 +17,12 @@ namespace SuperTicker.Tests.NormeVex
         private class Model : ModelBase
         {
             public ManualResetEvent Gate = new ManualResetEvent(true);
-            public int Runs;
+            public int Runs, Entered;
             public Exception Fault;
 
             protected override void DoRefresh()
             {
+                Interlocked.Increment(ref Entered);
                 Gate.WaitOne(Wait);
                 Interlocked.Increment(ref Runs);
                 if (Fault != null) throw Fault;
@@ -84,14 +85,39 @@ namespace SuperTicker.Tests.NormeVex
             Assert.Equal(2, model.Runs);
             Assert.Equal(1, posts);
 
-            // postStep may start another refresh; its own exception is swallowed
-            model.Refresh(() => model.Refresh(() => throw new Exception("post"), false), false);
+            // postStep may start another refresh; its own exception reaches the caller
+            Assert.Equal("post", Assert.Throws<Exception>(() => model.Refresh(() => model.Refresh(() => throw new Exception("post"), false), false)).Message);
             Assert.Equal(4, model.Runs);
 
             model.Fault = new InvalidOperationException();
             Assert.Throws<InvalidOperationException>(() => model.Refresh(() => posts++, false));
             Assert.False(model.IsRefreshing);
             Assert.Equal(1, posts);
+        }
+
+        [Fact]
+        public void RefreshesCalledAtOnceFromTwoThreadsRunOnlyOneAndKeepItsFlag()
+        {
+            var model = new Model();
+            for (int round = 0; round < 300; round++)
+            {
+                model.Gate.Reset();
+                model.Entered = 0;
+                int ready = 0, left = 0;
+                var threads = Enumerable.Range(0, 2).Select(i => new Thread(() =>
+                {
+                    Interlocked.Increment(ref ready);
+                    while (Volatile.Read(ref ready) < 2) { }
+                    model.Refresh(null, false);
+                    Interlocked.Increment(ref left);
+                })).ToList();
+                threads.ForEach(t => t.Start());
+                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref model.Entered) + Volatile.Read(ref left) == 2, Wait));
+                Assert.Equal(1, model.Entered);
+                Assert.True(model.IsRefreshing);
+                model.Gate.Set();
+                threads.ForEach(t => t.Join());
+            }
         }
 
         [Fact]

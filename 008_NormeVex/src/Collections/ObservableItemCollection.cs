@@ -20,11 +20,13 @@ namespace NormeVex.Collections
         public ObservableItemCollection(IEnumerable<T> collection)
             : base(collection)
         {
+            this.ForEach(item => { if (item != null) item.PropertyChanged += ItemOnPropertyChanged; });
         }
 
         public ObservableItemCollection(List<T> list)
             : base(list)
         {
+            this.ForEach(item => { if (item != null) item.PropertyChanged += ItemOnPropertyChanged; });
         }
 
         /// <summary>
@@ -68,6 +70,15 @@ namespace NormeVex.Collections
                 }
             }
             base.OnCollectionChanged(e);
+        }
+
+        /// <summary>
+        /// Clear raises a Reset with no old items, so every held item is unhooked here first.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            this.ForEach(item => { if (item != null) item.PropertyChanged -= ItemOnPropertyChanged; });
+            base.ClearItems();
         }
     }
 }

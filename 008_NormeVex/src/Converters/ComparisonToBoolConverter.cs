@@ -72,14 +72,14 @@ namespace NormeVex.Converters
                 return false;
 
             // A non-numeric second field throws here.
-            var comparisonValue = double.Parse(split[1]);
+            var comparisonValue = double.Parse(split[1], System.Globalization.CultureInfo.InvariantCulture);
             if (split.Length > 3)
             {
                 if (split[2].Equals("mod", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Subtracting 1 first makes 1-based positions cycle from 0: with divisor 3,
                     // values 1,2,3,4 give 0,1,2,0.
-                    val = (val - 1) % double.Parse(split[3]);
+                    val = (val - 1) % double.Parse(split[3], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
 
@@ -120,7 +120,7 @@ namespace NormeVex.Converters
             if (split == null || split.Length < 2)
                 return null;
 
-            var comparisonValue = double.Parse(split[1]);
+            var comparisonValue = double.Parse(split[1], System.Globalization.CultureInfo.InvariantCulture);
 
             if (split[0] == "==")
             {

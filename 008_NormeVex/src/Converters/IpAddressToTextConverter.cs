@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Data;
 
@@ -48,16 +49,20 @@ namespace NormeVex.Converters {
           return address;
         }
         else {
-          // A string that is not an address is treated as a host name; this blocking lookup throws
-          // on an unknown host or empty text rather than returning None.
-          IPHostEntry entry = Dns.GetHostEntry((string) value);
-          if ((entry != null) && (entry.AddressList.Length > 0)) {
-            // The last address in the host entry's list is used, not the first.
-            return entry.AddressList[entry.AddressList.Length - 1];
+          // A string that is not an address is treated as a host name; an unknown or partial
+          // name fails the blocking lookup and gives None below.
+          try {
+            IPHostEntry entry = Dns.GetHostEntry((string) value);
+            if ((entry != null) && (entry.AddressList.Length > 0)) {
+              // The last address in the host entry's list is used, not the first.
+              return entry.AddressList[entry.AddressList.Length - 1];
+            }
+          }
+          catch (SocketException) {
           }
         }
       }
-      // Non-string input, and a lookup with no addresses, both give IPAddress.None.
+      // Non-string input, and a lookup that fails or finds no addresses, give IPAddress.None.
       return IPAddress.None;
     }
 

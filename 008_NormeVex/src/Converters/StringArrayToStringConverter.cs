@@ -45,9 +45,9 @@ namespace NormeVex.Converters {
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
       string strsplit = parameter as string;
       if (strsplit == null) strsplit = "\r\n";
-      // The separator is split into single characters, so "\r\n" splits on either character, and
-      // RemoveEmptyEntries drops the blank pieces this produces. A non-string value throws here.
-      return new ObservableCollection<string>((value as string).Split(strsplit.ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
+      // The whole separator text splits, as Convert joins with it, and RemoveEmptyEntries drops
+      // blank pieces. A non-string value throws here.
+      return new ObservableCollection<string>((value as string).Split(new[] { strsplit }, StringSplitOptions.RemoveEmptyEntries));
     }
 
   }

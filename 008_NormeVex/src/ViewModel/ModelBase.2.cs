@@ -187,6 +187,7 @@ namespace NormeVex.ViewModel
         public Action<bool> CloseAction { get; set; }
 
         bool _IsRefreshing;
+        readonly object refreshLock = new object();
 
         [XmlIgnore, Browsable(false)]
         public bool IsRefreshing
@@ -221,10 +222,17 @@ namespace NormeVex.ViewModel
             }
 
             var ran = false;
+            var started = false;
             
             try
             {
-                if (!IsRefreshing)
+                // Checked and set under the lock, so two threads cannot both start a refresh.
+                lock (refreshLock)
+                {
+                    started = !_IsRefreshing;
+                    _IsRefreshing = true;
+                }
+                if (started)
                 {
                     IsRefreshing = true;
                     DoRefresh();
@@ -235,8 +243,10 @@ namespace NormeVex.ViewModel
             }
             finally
             {
-                // Cleared even when DoRefresh throws, so later refreshes are not blocked.
-                IsRefreshing = false;
+                // Cleared even when DoRefresh throws, so later refreshes are not blocked; a call
+                // that started no refresh leaves the running one's flag alone.
+                if (started)
+                    IsRefreshing = false;
             }
 
             try
@@ -248,7 +258,8 @@ namespace NormeVex.ViewModel
             }
             catch (Exception)
             {
-                // Fail silently
+                // Reaches the caller as DoRefresh's exception does, or the task when async.
+                throw;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 
 namespace NormeVex.Xml
@@ -52,8 +53,8 @@ namespace NormeVex.Xml
                 if (attr != null)
                 {
                     var value = defaultValue;
-                    // Uses the current culture's number format.
-                    if (Double.TryParse(attr.Value, out value))
+                    // Reads the invariant form that XAttribute writes, whatever the current culture.
+                    if (Double.TryParse(attr.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                     {
                         return value;
                     }
