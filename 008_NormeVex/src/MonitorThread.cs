@@ -17,8 +17,8 @@ namespace NormeVex {
 
 		#region Event Handlers
 
-		private void BgWorker_DoWork(object sender, DoWorkEventArgs e) {
-			CancellationToken token = cancelSource.Token;
+		private void BgWorker_DoWork(object sender, DoWorkEventArgs e, CancellationTokenSource source) {
+			CancellationToken token = source.Token;
 			Invoke(OnStartup, e.Argument);
 			// Index 0 is the cancel handle, so the loop ends only on Stop; a timeout or Wake both
 			// run OnWork.
@@ -29,7 +29,12 @@ namespace NormeVex {
 				catch(TaskCanceledException) {
 					// NA
 				}
+				catch(Exception ex) {
+					MineRia.ErrorLog.Log("MonitorThread.OnWork", ex);
+				}
 			}
+			// The loop ends only once Stop has cancelled this source, so nothing uses it any more.
+			source.Dispose();
 			Invoke(OnShutdown, e.Argument);
 
 		}
@@ -58,9 +63,12 @@ namespace NormeVex {
 			// Start returns false while running; after Stop it can start a new worker at once.
 			if(cancelSource == null) {
 				cancelSource = new CancellationTokenSource();
+				// The worker is handed its own source, so a Stop or Start before it runs can't
+				// change which source it waits on.
+				CancellationTokenSource source = cancelSource;
 
 				bgWorker = new BackgroundWorker();
-				bgWorker.DoWork += BgWorker_DoWork;
+				bgWorker.DoWork += (sender, e) => BgWorker_DoWork(sender, e, source);
 				bgWorker.RunWorkerAsync(context);
 
 				return true;

@@ -159,7 +159,8 @@ namespace NormeVex
                                 }
                             }
 
-                            timeout = this.GetIdleTime();
+                            // A pulse while stopped (or before Start) brings no timed pulses back.
+                            timeout = this.IsThreadRunning ? this.GetIdleTime() : -1;
                             break;
                         }
                 }

@@ -83,12 +83,12 @@ namespace NormeVex
                     return false;
                 }
 
-                ServiceController serviceController = new ServiceController(name);
-                if (serviceController != null && serviceController.Status != ServiceControllerStatus.Running)
-                {
-                    serviceController.Start();
-                    return true;
-                }
+                using (ServiceController serviceController = new ServiceController(name))
+                    if (serviceController != null && serviceController.Status != ServiceControllerStatus.Running)
+                    {
+                        serviceController.Start();
+                        return true;
+                    }
             }
             catch (System.Exception)
             {
@@ -106,10 +106,9 @@ namespace NormeVex
                     return false;
                 }
 
-                var serviceController = new ServiceController(name);
-
-                return ((serviceController != null)
-                        && (serviceController.Status == ServiceControllerStatus.Running));
+                using (var serviceController = new ServiceController(name))
+                    return ((serviceController != null)
+                            && (serviceController.Status == ServiceControllerStatus.Running));
             }
             catch (System.Exception)
             {
@@ -130,14 +129,14 @@ namespace NormeVex
                     return;
                 }
 
-                ServiceController serviceController = new ServiceController(name);
-                if (serviceController != null)
-                {
-                    if (serviceController.CanStop)
+                using (ServiceController serviceController = new ServiceController(name))
+                    if (serviceController != null)
                     {
-                        serviceController.Stop();
+                        if (serviceController.CanStop)
+                        {
+                            serviceController.Stop();
+                        }
                     }
-                }
             }
             catch (System.Exception)
             {

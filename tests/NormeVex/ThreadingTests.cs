@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using NormeVex;
 using NormeVex.Synchronization;
@@ -48,6 +49,8 @@ namespace SuperTicker.Tests.NormeVex
                 while (events.TryTake(out got, Wait) && got != "stop") Assert.Equal("pulse ", got);
                 Assert.Equal("stop", got);
                 Assert.False(thread.IsThreadRunning);
+                thread.Pulse("b"); // an explicit pulse while stopped brings no timed pulses back
+                Next(events, "pulse b");
                 Thread.Sleep(300);
                 Assert.Empty(events); // no timed pulses while stopped
             }
@@ -84,6 +87,37 @@ namespace SuperTicker.Tests.NormeVex
             monitor.Dispose();
             while (events.TryTake(out got, Wait) && got == "work again") { }
             Assert.Equal("shutdown again", got);
+        }
+
+        [Fact]
+        public void MonitorThreadWorkerKeepsItsOwnStopAndOutlivesAThrowingWork()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                var events = new BlockingCollection<string>();
+                var monitor = new MonitorThread
+                {
+                    Interval = 600000,
+                    OnStartup = (m, c) => events.Add("startup " + c),
+                    OnShutdown = (m, c) => events.Add("shutdown " + c),
+                };
+                monitor.Start("a");
+                monitor.Stop(); // at once, mostly before the first worker runs
+                monitor.Start("b");
+                var got = new List<string>();
+                string e;
+                while (got.Count < 3 && events.TryTake(out e, Wait)) got.Add(e);
+                got.Sort(StringComparer.Ordinal);
+                Assert.Equal(new[] { "shutdown a", "startup a", "startup b" }, got);
+
+                monitor.OnWork = (m, c) => { events.Add("work " + c); throw new InvalidOperationException(); };
+                monitor.Wake();
+                Next(events, "work b");
+                monitor.Wake(); // still working after a throw
+                Next(events, "work b");
+                monitor.Dispose();
+                Next(events, "shutdown b");
+            }
         }
 
         [Fact]

@@ -82,6 +82,8 @@ namespace NormeVex.Data
         }
 
         int QueryCount = 0;
+        // A change of QueryCount and the change of IsQuerying it brings happen as one step.
+        object queryCountLock = new object();
 
         /// <summary>
         /// Hands out a context for one query. With pooling on, an open pooled context is reused;
@@ -183,9 +185,8 @@ namespace NormeVex.Data
             {
                 // The context is created from the given string rather than ConnectionString, so a
                 // candidate string can be checked before it is stored.
-                TContext context = creationFunc(connectionString);
-
-                return context.DatabaseExists();
+                using (TContext context = creationFunc(connectionString))
+                    return context.DatabaseExists();
             }
             catch (Exception err)
             {
@@ -203,16 +204,18 @@ namespace NormeVex.Data
         {
             // Failures are logged and turned into a null result; callers must check for null
             // instead of catching.
+            TContext context = null;
             using (var _log = new Logger("DbAccess.CreateContext"))
                 try
                 {
-                    TContext context = creationFunc(connectionString);
+                    context = creationFunc(connectionString);
 
                     // A missing or broken connection yields null without attempting database
                     // creation.
                     if (context.Connection == null || context.Connection.State == ConnectionState.Broken)
                     {
                         _log.Error("Connection to the database has been lost.");
+                        context.Dispose();
                         return null;
                     }
 
@@ -233,6 +236,8 @@ namespace NormeVex.Data
                 catch (Exception err)
                 {
                     _log.Exception(err);
+                    if (context != null)
+                        context.Dispose();
                     return default(TContext);
                 }
         }
@@ -252,17 +257,26 @@ namespace NormeVex.Data
                 if (context.Connection == null || context.Connection.State == ConnectionState.Broken)
                 {
                     MineRia.ErrorLog.Log(MineRia.ErrorLogType.Error, "Connection to the database has been lost.");
+                    context.Dispose();
                     return default(TContext);
                 }
 
-                if (createIfDosentExist && !context.DatabaseExists())
+                try
                 {
-                    context.CreateDatabase();
-                }
+                    if (createIfDosentExist && !context.DatabaseExists())
+                    {
+                        context.CreateDatabase();
+                    }
 
-                if (openConnection)
+                    if (openConnection)
+                    {
+                        context.Connection.Open();
+                    }
+                }
+                catch
                 {
-                    context.Connection.Open();
+                    context.Dispose();
+                    throw;
                 }
 
                 return context;
@@ -284,10 +298,11 @@ namespace NormeVex.Data
                 // QueryCount tracks overlapping queries across threads; IsQuerying turns on only
                 // at the first and off only when the last one ends. Each increment is paired with
                 // a decrement in finally, so an exception cannot leave the flag stuck.
-                if (Interlocked.Increment(ref QueryCount) == 1)
-                {
-                    IsQuerying = true;
-                }
+                lock (queryCountLock)
+                    if (Interlocked.Increment(ref QueryCount) == 1)
+                    {
+                        IsQuerying = true;
+                    }
 
                 var context = GetContext();
                 try
@@ -315,10 +330,11 @@ namespace NormeVex.Data
             }
             finally
             {
-                if (Interlocked.Decrement(ref QueryCount) == 0)
-                {
-                    IsQuerying = false;
-                }
+                lock (queryCountLock)
+                    if (Interlocked.Decrement(ref QueryCount) == 0)
+                    {
+                        IsQuerying = false;
+                    }
             }
             // Reached on a null context or an exception; both give default(T), which can't be told
             // apart from a real default result.
@@ -333,10 +349,11 @@ namespace NormeVex.Data
         {
             try
             {
-                if (Interlocked.Increment(ref QueryCount) == 1)
-                {
-                    IsQuerying = true;
-                }
+                lock (queryCountLock)
+                    if (Interlocked.Increment(ref QueryCount) == 1)
+                    {
+                        IsQuerying = true;
+                    }
 
                 if (context == null)
                 {
@@ -356,10 +373,11 @@ namespace NormeVex.Data
             }
             finally
             {
-                if (Interlocked.Decrement(ref QueryCount) == 0)
-                {
-                    IsQuerying = false;
-                }
+                lock (queryCountLock)
+                    if (Interlocked.Decrement(ref QueryCount) == 0)
+                    {
+                        IsQuerying = false;
+                    }
             }
             return false;
         }
@@ -426,9 +444,9 @@ namespace NormeVex.Data
         {
             try
             {
-                // Changes are accepted before saving.
+                // Changes are accepted once they are saved.
+                context.SaveChanges(SaveOptions.DetectChangesBeforeSave);
                 context.AcceptAllChanges();
-                context.SaveChanges();
                 context.Refresh(RefreshMode.StoreWins, obj);
             }
             catch (OptimisticConcurrencyException)

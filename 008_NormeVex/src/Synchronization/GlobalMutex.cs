@@ -55,7 +55,10 @@ namespace NormeVex.Synchronization
 				// timeout.
 				hasHandle = mutex.WaitOne(Timeout, false);
 				if (hasHandle == false)
+				{
+					mutex.Dispose();
 					throw new TimeoutException("Timeout waiting for exclusive access");
+				}
 			}
 			catch (AbandonedMutexException)
 			{
@@ -68,6 +71,7 @@ namespace NormeVex.Synchronization
 			// release the mutex
 			if (hasHandle)
 				mutex.ReleaseMutex();
+			mutex.Dispose();
 		}
 
 		public Int32 Timeout { get; private set; }

@@ -35,6 +35,13 @@ namespace NormeVex.Synchronization
 			}
 
 			signalEvent.Dispose();
+			lock (workInProgressLock)
+			{
+				// A signal completed after this finds nothing left to remove, so it never sets the
+				// disposed readyEvent.
+				workInProgress.Clear();
+				readyEvent.Dispose();
+			}
 		}
 
 		public void SignalWhenReady(TimeSpan? timeout)
