@@ -64,8 +64,11 @@ namespace Sybefen.GraphicSDK {
             }
 
             // The target folder is created first, so saving into a new folder works; the call does
-            // nothing if it already exists.
-            Directory.CreateDirectory(directory);
+            // nothing if it already exists. A bare file name has an empty folder and saves into
+            // the current one.
+            if (directory.Length > 0) {
+                Directory.CreateDirectory(directory);
+            }
 
             var serialized = new Project(project);
             return serialized.Serialize(filename);
@@ -94,9 +97,12 @@ namespace Sybefen.GraphicSDK {
             var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };
             XElement root;
             using (var xmlReader = XmlReader.Create(filename, settings)) {
-                // A file without a root graphic element leaves root null, and the loop below then
-                // throws.
+                // A file without a root graphic element leaves root null; nothing is imported then.
                 root = XDocument.Load(xmlReader).Element("graphic");
+            }
+
+            if (root == null) {
+                return null;
             }
 
             // The graphic is added to the project before any object is read, so a failure partway
@@ -186,39 +192,39 @@ namespace Sybefen.GraphicSDK {
         }
 
         public static string GetDefaultTextName(IGraphic graphic) {
-            // Only names with this prefix can clash with the generated names, so filtering them
-            // first makes the list shorter without changing the result.
-            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Text")).Select(x => x.Name).ToList(),
+            // Only names with this prefix, in any case, can clash with the generated names, so
+            // filtering them first makes the list shorter without changing the result.
+            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Text", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList(),
                                    "Text{0}");
         }
 
         public static string GetDefaultQuadName(IGraphic graphic) {
-            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Quad")).Select(x => x.Name).ToList(),
+            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Quad", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList(),
                                    "Quad{0}");
         }
 
         public static string GetDefaultEmbeddedName(IGraphic graphic) {
-            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Embedded")).Select(x => x.Name).ToList(),
+            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Embedded", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList(),
                                    "Embedded{0}");
         }
 
         public static string GetDefaultTextureName(IGraphic graphic) {
-            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Texture")).Select(x => x.Name).ToList(),
+            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Texture", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList(),
                                    "Texture{0}");
         }
 
         public static string GetDefaultGroupName(IGraphic graphic) {
-            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Group")).Select(x => x.Name).ToList(),
+            return BruteForceNamer(graphic.Objects.Where(x => x.Name.StartsWith("Group", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList(),
                                    "Group{0}");
         }
 
         public static string GetDefaultTimelineName(IGraphic graphic) {
-            return BruteForceNamer(graphic.Timelines.Where(x => x.Name.StartsWith("Timeline")).Select(x => x.Name).ToList(),
+            return BruteForceNamer(graphic.Timelines.Where(x => x.Name.StartsWith("Timeline", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList(),
                                    "Timeline{0}");
         }
 
         public static string GetDefaultAnimationName(ITimeline timeline) {
-            return BruteForceNamer(timeline.Animations.Where(x => x.Name.StartsWith("Animation")).Select(x => x.Name).ToList(),
+            return BruteForceNamer(timeline.Animations.Where(x => x.Name.StartsWith("Animation", StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList(),
                                    "Animation{0}");
         }
 
@@ -250,7 +256,7 @@ namespace Sybefen.GraphicSDK {
         }
 
         public static string GetDefaultTagName(IGraphic graphic, string tagName) {
-            var list = graphic.Objects.Where(x => x.Name.StartsWith(tagName)).Select(x => x.Name).ToList();
+            var list = graphic.Objects.Where(x => x.Name.StartsWith(tagName, StringComparison.CurrentCultureIgnoreCase)).Select(x => x.Name).ToList();
             // The tag name is used as is while nothing starts with it; otherwise copies are
             // numbered, for example "LogoCopy(1)".
             if (list.Count == 0) {
@@ -263,7 +269,7 @@ namespace Sybefen.GraphicSDK {
         public static string BruteForceNamer(IGraphic graphic, string prefix, int index = 1) {
             return
                 BruteForceNamer(
-                                graphic.Objects.Where(x => x.Name.StartsWith(prefix))
+                                graphic.Objects.Where(x => x.Name.StartsWith(prefix, StringComparison.CurrentCultureIgnoreCase))
                                        .Select(x => x.Name)
                                        .ToList(), prefix + "{0}", index);
         }

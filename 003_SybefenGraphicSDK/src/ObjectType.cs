@@ -23,7 +23,7 @@ namespace Sybefen.GraphicSDK
         /// <summary>
         /// A base object.
         /// </summary>
-        Object = 3,
+        Object = 0,
 
         /// <summary>
         /// An embedded object.

@@ -124,9 +124,8 @@ namespace Sybefen.XPression
 		}
 
 		/// <summary>
-		/// When no thumbnail is cached, each read converts the scene's stored thumbnail anew
-		/// without caching it; the cached value is used only when set, or when the scene has no
-		/// stored thumbnail.
+		/// When no thumbnail is cached, the first read converts the scene's stored thumbnail and
+		/// caches it; the cached value is kept until set again.
 		/// </summary>
 		public ImageSource Thumbnail
 		{
@@ -138,7 +137,8 @@ namespace Sybefen.XPression
 					var scene = GetScene ();
 					xpImage thumbnail;
 					if ( scene != null && scene.GetThumbnail (out thumbnail) )
-						return ImageLoader.LoadImage (xpTools.xpImageToBitmap (thumbnail));
+						using ( var bmp = xpTools.xpImageToBitmap (thumbnail) )
+							return _Thumbnail = ImageLoader.LoadImage (bmp);
 				}
 
 				// Fallback to previous thumbnail
@@ -308,10 +308,10 @@ namespace Sybefen.XPression
 			if ( scene != null )
 			{
 				scene.SceneDirector.Stop ();
-				scene.SetOnline (scene.DefaultFramebufferID, scene.DefaultFramebufferLayer, -1, GetInTransition (scene));
+				return scene.SetOnline (scene.DefaultFramebufferID, scene.DefaultFramebufferLayer, -1, GetInTransition (scene));
 			}
 
-			// Returns false whether or not the scene went online.
+			// False when the scene is missing or did not go online.
 			return false;
 		}
 
@@ -324,6 +324,7 @@ namespace Sybefen.XPression
 				// Plays from the current position for the full duration, so a play started
 				// mid-scene runs past the scene's end by the already elapsed time.
 				scene.SceneDirector.PlayRange (Position, Duration);
+				return true;
 			}
 
 			return false;
@@ -422,7 +423,7 @@ namespace Sybefen.XPression
 		public bool IsPlaying
 		{
 			get { return GetScene ().SceneDirector.PlayState == PlayState.Playing; }
-			set { GetScene ().SceneDirector.Stop (); }
+			set { if ( value ) Play (); else GetScene ().SceneDirector.Stop (); }
 		}
 
 		// Position in time, double of seconds
@@ -464,25 +465,24 @@ namespace Sybefen.XPression
 
 		/// <summary>
 		/// Counters stored as scene metadata under the keys "read", "remove" and "maximum", each
-		/// defaulting to 1 when absent; the change notifications use the key, not the property
-		/// name.
+		/// defaulting to 1 when absent.
 		/// </summary>
 		public int DataCount
 		{
 			get { return Metadata.GetMetaData (GetScene (), "read", 1); }
-			set { Metadata.SetMetaData (GetScene (), "read", value.ToString ()); NotifyPropertyChanged ("read"); }
+			set { Metadata.SetMetaData (GetScene (), "read", value.ToString ()); NotifyPropertyChanged ("DataCount"); }
 		}
 
 		public int PopCount
 		{
 			get { return Metadata.GetMetaData (GetScene (), "remove", 1); }
-			set { Metadata.SetMetaData (GetScene (), "remove", value.ToString ()); NotifyPropertyChanged ("remove"); }
+			set { Metadata.SetMetaData (GetScene (), "remove", value.ToString ()); NotifyPropertyChanged ("PopCount"); }
 		}
 
 		public int MaxPerTopic
 		{
 			get { return Metadata.GetMetaData (GetScene (), "maximum", 1); }
-			set { Metadata.SetMetaData (GetScene (), "maximum", value.ToString ()); NotifyPropertyChanged ("maximum"); }
+			set { Metadata.SetMetaData (GetScene (), "maximum", value.ToString ()); NotifyPropertyChanged ("MaxPerTopic"); }
 		}
 
 		/// <summary>
@@ -498,10 +498,10 @@ namespace Sybefen.XPression
 			}
 			set
 			{
-				// Replaces the bracketed part together with the non-space text joined to it on
-				// either side, e.g. "Lower(Left)A" with value "Right" becomes "Lower (Right)"; the
-				// name is left unchanged when the result is blank or equal to the old one.
-				var zoned = Regex.Replace (Name, @"([^ ]*)\(.*\)([^ \.]*)", $"({value})");
+				// Replaces only the bracketed part and keeps the text joined to it on either side,
+				// e.g. "Lower(Left)A" with value "Right" becomes "Lower(Right)A"; the name is left
+				// unchanged when the result is blank or equal to the old one.
+				var zoned = Regex.Replace (Name, @"([^ ]*)\(.*\)([^ \.]*)", $"$1({value})$2");
 				if ( !string.IsNullOrWhiteSpace (zoned) && !string.Equals (zoned, Name) )
 					Name = zoned;
 			}
@@ -526,11 +526,13 @@ namespace Sybefen.XPression
 		{
 			var scene = GetScene ();
 			xpBaseObject value = null;
+			if ( _Objects == null )
+				_Objects = RefreshObjects (scene);
 			if ( scene.CreateObject ("Quad", out value) )
 			{
 				// Unlike other Create methods, only quads are added to the cached list and hooked
-				// for re-render. The list is populated by Objects, so it must have been read
-				// first.
+				// for re-render. The list is filled above, before the quad exists, if Objects has
+				// not been read yet.
 				var obj = new QuadObject (scene, value as xpQuadObject);
 				obj.PropertyChanged += HandleObjectPropertyChanged;
 				_Objects.Add (obj);
@@ -555,22 +557,22 @@ namespace Sybefen.XPression
 		public void DeleteObject (IBaseObject obj)
 		{
 			var scene = GetScene ();
-			// Removes the wrapper from the cached list only; the scene object itself is left in
-			// the scene.
+			// Deletes the object from the scene and removes its wrapper from the cached list.
 			if ( (obj as Object).BackingStore != null )
 			{
-				if ( _Objects.Contains (obj) )
+				scene.DeleteObject ((obj as Object).BackingStore);
+				if ( _Objects != null && _Objects.Contains (obj) )
 					_Objects.Remove (obj);
 			}
 		}
 
 		/// <summary>
-		/// Any property change re-renders; only Filename or Text changes also rebuild the
-		/// thumbnail.
+		/// Any property change re-renders, and the rendered bitmap is released; only Filename or
+		/// Text changes also rebuild the thumbnail.
 		/// </summary>
 		private void HandleObjectPropertyChanged (object sender, PropertyChangedEventArgs e)
 		{
-			Render ();
+			Render ()?.Dispose ();
 			if ( e.PropertyName.Equals ("Filename") || e.PropertyName.Equals ("Text") )
 				RefreshThumbnail ();
 		}

@@ -81,11 +81,11 @@ namespace Sybefen.XPression
                 if (!bounds.HasValue)
                     bounds = new Rectangle(0, 0, frame.Width, frame.Height);
 
-                // The origin must lie inside RenderScene and the size must be positive, otherwise
+                // The origin must lie inside the frame and the size must be positive, otherwise
                 // the method returns false without calling postProcess. The size itself is not
                 // clipped, so parts outside the frame are left transparent.
-                if (bounds.Value.X >= 0 && bounds.Value.X < RenderScene.Width &&
-                    bounds.Value.Y >= 0 && bounds.Value.Y < RenderScene.Height &&
+                if (bounds.Value.X >= 0 && bounds.Value.X < frame.Width &&
+                    bounds.Value.Y >= 0 && bounds.Value.Y < frame.Height &&
                     bounds.Value.Width > 0 && bounds.Value.Height > 0)
                 {
                     using (Bitmap test = new Bitmap(bounds.Value.Width, bounds.Value.Height, PixelFormat.Format32bppArgb))
@@ -108,8 +108,9 @@ namespace Sybefen.XPression
         public static xpScene RenderScene { get; set; }
 
         /// <summary>
-        /// Renders the sample text "Aa" in the font on a temporary text object in RenderScene. The
-        /// object is deleted afterwards even if creating it succeeded but rendering failed.
+        /// Renders the sample text "Aa" in the font on a temporary text object in RenderScene,
+        /// created here if no render has made it yet. The object is deleted afterwards even if
+        /// creating it succeeded but rendering failed.
         /// </summary>
         public bool Render(xpFont obj, Action<Bitmap> postProcess)
         {
@@ -118,6 +119,8 @@ namespace Sybefen.XPression
             // temporary objects is serialised on a single static lock.
             lock (renderLock)
             {
+                if (RenderScene == null && Engine.CreateScene(false, out var renderScene))
+                    RenderScene = renderScene;
                 if (RenderScene != null &&
                     RenderScene.CreateObject("Text", out var test, null) == true)
                 {
@@ -139,10 +142,12 @@ namespace Sybefen.XPression
         /// <summary>
         /// Clones the object's type into the centre of RenderScene, copies its materials and the
         /// settings that affect its size, renders the area it covers, and always deletes the clone
-        /// in finally. Returns false if RenderScene has not been created yet.
+        /// in finally. RenderScene is created here if no render has made it yet.
         /// </summary>
         public bool Render(xpBaseObject obj, Action<Bitmap> postProcess)
         {
+            if (RenderScene == null && Engine.CreateScene(false, out var renderScene))
+                RenderScene = renderScene;
             if (RenderScene != null)
             {
                 lock (renderLock)

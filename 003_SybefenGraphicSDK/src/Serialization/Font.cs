@@ -9,7 +9,13 @@ namespace Sybefen.GraphicSDK.Serialization {
     /// </summary>
     [System.Serializable]
     public class Font {
+        /// <summary>
+        /// Used when loading; a font without a face, edge or shadow element keeps their defaults.
+        /// </summary>
         public Font() {
+            Face = new Face();
+            Edge = new Edge();
+            Shadow = new Shadow();
         }
 
         /// <summary>

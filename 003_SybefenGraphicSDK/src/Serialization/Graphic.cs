@@ -123,8 +123,8 @@ namespace Sybefen.GraphicSDK.Serialization {
         public bool IsCrawlBackground { get; set; }
 
         /// <summary>
-        /// Group and Unknown objects are saved only with the base settings; any other type not
-        /// listed gives null.
+        /// Group, Object and Unknown objects are saved only with the base settings; any other
+        /// type not listed gives null.
         /// </summary>
         public static BaseObject CreateObject(IBaseObject obj) {
             switch (obj.Type) {
@@ -137,6 +137,7 @@ namespace Sybefen.GraphicSDK.Serialization {
                         return new QuadObject(obj as IQuadObject);
                     }
                 case ObjectType.Group:
+                case ObjectType.Object:
                 case ObjectType.Unknown: {
                         return new BaseObject(obj);
                     }
