@@ -83,6 +83,28 @@ namespace SuperTicker.Tests.Chameleon
         }
 
         [Fact]
+        public void UpdateProjectSavesToAProjectTableWithoutHubAndFormatColumns()
+        {
+            // An older project table: a temporary one, which hides the real one on this connection,
+            // under a schema name for which information_schema lists no hubID or format column.
+            using (var db = new DataInstance(TestDatabase.Database + "_old", TestDatabase.ConnectionString))
+                try
+                {
+                    db.Execute("CREATE TEMPORARY TABLE project (ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY, name VARCHAR(255) NOT NULL, path VARCHAR(1024), details TEXT, publishedFrom VARCHAR(255), publishedBy VARCHAR(255), lastPublished DATETIME)");
+                    var project = new Project { Name = "old", Details = "first" };
+                    var id = Access.UpdateProject(db, project);
+                    Assert.NotNull(id);
+                    project.Details = "second";
+                    Assert.Equal(id, Access.UpdateProject(db, project));
+                    Assert.Equal("second", Value(db, "SELECT GROUP_CONCAT(details) FROM project"));
+                }
+                finally
+                {
+                    db.Execute("DROP TEMPORARY TABLE IF EXISTS project");
+                }
+        }
+
+        [Fact]
         public void UpdateZonesKeepsGivenZonesAndRemovesOthersWithTheirScenes()
         {
             var name = Unique("zon");
@@ -182,6 +204,12 @@ namespace SuperTicker.Tests.Chameleon
                     Assert.Equal(1, Access.UpdateAssets(db, project, "News", new[] { asset }));
                     Assert.Equal(1L, Long(db, "SELECT COUNT(*) FROM asset a JOIN asset_tag t ON t.assetID=a.ID WHERE a.scene=@p0 AND a.hubID=@p1 AND t.`key`='extra'", name + ":Lower", hub));
                     Assert.Equal(1L, Long(db, flagged, hubbed));
+
+                    // A row of another format under the same name stays apart: the WEB row gets the tags.
+                    var other = Insert(db, "INSERT INTO asset (scene, format, hubID) VALUES (@p0, 'HD', @p1)", name + ":Lower", hub + 1);
+                    project.HubId = hub + 1;
+                    Assert.Equal(1, Access.UpdateAssets(db, project, "News", new[] { asset }));
+                    Assert.Equal(0L, Long(db, "SELECT COUNT(*) FROM asset_tag WHERE assetID=@p0", other));
                 }
                 finally
                 {

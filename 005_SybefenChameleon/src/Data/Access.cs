@@ -23,10 +23,10 @@ namespace Sybefen.Chameleon.Data
 			var update = string.Format("UPDATE project SET path=@path, details=@details, publishedFrom=@from,\r\n                publishedBy=@by, lastPublished=now(){0}{1} WHERE name=@name", formatEntry, hubIdEntry);
 			// The WHERE clause must match the SET clause: with a hub id the row is matched on it,
 			// otherwise only rows without a hub are touched, so the same name under different hubs
-			// stays separate.
+			// stays separate. Without a hubID column the name alone matches.
 			if (hasHubId && project.HubId != null)
 				update += " AND hubID=@hubId";
-			else
+			else if (hasHubId)
 				update += " AND hubID Is NULL";
 
 			formatEntry = hasFormat ? ", `format`" : "";
@@ -49,7 +49,7 @@ namespace Sybefen.Chameleon.Data
 			var find = "SELECT ID FROM project WHERE name=@name";
 			if (hasHubId && project.HubId != null)
 				find += " AND hubID=@hubId";
-			else
+			else if (hasHubId)
 				find += " AND hubID Is NULL";
 
 			dynamic key = db.QuerySingle(find, new Tuple<string, object>[] { Tuple.Create<string, object>("@name", project.Name), Tuple.Create<string, object>("@hubId", project.HubId) });
@@ -96,12 +96,12 @@ namespace Sybefen.Chameleon.Data
 			{
 				// Assets are keyed by "project:asset", e.g. project "News" with asset "Lower"
 				// gives "News:Lower".
-				key = db.QuerySingle("SELECT ID FROM asset WHERE scene=@scene AND hubID IS NULL", new Tuple<string, object>[] { Tuple.Create<string, object>("@scene", string.Format("{0}:{1}", projectName, assetName)) });
+				key = db.QuerySingle("SELECT ID FROM asset WHERE scene=@scene AND format='WEB' AND hubID IS NULL", new Tuple<string, object>[] { Tuple.Create<string, object>("@scene", string.Format("{0}:{1}", projectName, assetName)) });
 				return (key == null) ? null : key.ID;
 			}
 			else
 			{
-				key = db.QuerySingle("SELECT ID FROM asset WHERE scene=@scene AND hubID=@hubId", new Tuple<string, object>[] { Tuple.Create<string, object>("@scene", string.Format("{0}:{1}", projectName, assetName)), Tuple.Create<string, object>("@hubId", hubId) });
+				key = db.QuerySingle("SELECT ID FROM asset WHERE scene=@scene AND format='WEB' AND hubID=@hubId", new Tuple<string, object>[] { Tuple.Create<string, object>("@scene", string.Format("{0}:{1}", projectName, assetName)), Tuple.Create<string, object>("@hubId", hubId) });
 				return (key == null) ? null : key.ID;
 			}
 		}
@@ -248,8 +248,7 @@ namespace Sybefen.Chameleon.Data
 			// Insert new asset facts.
 			if (project.HubId == null)
 			{
-				// Only WEB-format assets are matched here, while FindAsset below matches any
-				// format.
+				// Only WEB-format assets are matched here, as in FindAsset below.
 				dynamic key = db.QuerySingle(string.Format("SELECT ID FROM asset WHERE scene=@scene AND format='WEB' AND hubID IS NULL"), new Tuple<string, object>[] { Tuple.Create<string, object>("@scene", string.Format("{0}:{1}", project.Name, asset.Name)), Tuple.Create<string, object>("@assetName", asset.Name) });
 				assetId = (key == null) ? null : key.ID;
 			}

@@ -335,6 +335,7 @@ namespace Sybefen.Chameleon.ViewModel
                 return;
             List<SceneModel> scenes = new List<SceneModel>();
             List<ZoneModel> zones = new List<ZoneModel>();
+            List<AssetModel> assets = new List<AssetModel>();
             // The background template is the fallback topic for scenes and zones that match no
             // template. It may be absent.
             var backgound = Manager.Templates.FirstOrDefault(x => x.Name.Equals("background", StringComparison.CurrentCultureIgnoreCase));
@@ -346,9 +347,9 @@ namespace Sybefen.Chameleon.ViewModel
                 if (graphic.IsAsset)
                 {
                     AssetModel asset = new AssetModel(graphic);
-                    // Assets are added to the bound collection directly from this task. They are
-                    // not cleared on refresh, so RefreshProject adds to the existing list.
-                    Assets.Add(asset);
+                    // Assets are collected here and replace the bound collection on the
+                    // dispatcher below, as scenes and zones do.
+                    assets.Add(asset);
                 }
                 else
                 {
@@ -423,8 +424,8 @@ namespace Sybefen.Chameleon.ViewModel
             foreach (var zone in zones)
             {
                 // A zone with no "topic"-type topics gets the background template as its only
-                // topic.
-                if (zone.SupportedTopics.Count == 0)
+                // topic, when one exists.
+                if (zone.SupportedTopics.Count == 0 && backgound != null)
                 {
                     zone.SupportedTopics.Add(backgound); //set background topic as fallback for zone
                 }
@@ -446,9 +447,11 @@ namespace Sybefen.Chameleon.ViewModel
             // rebuilt here.
             InvokeAction(new Action(() =>
             {
+                Assets.Clear();
                 Scenes.Clear();
                 Zones.Clear();
                 Rundowns.Clear();
+                Assets.AddRange(assets);
                 Scenes.AddRange(scenes);
                 Zones.AddRange(zones);
             }));
@@ -534,8 +537,7 @@ namespace Sybefen.Chameleon.ViewModel
 
         public void RefreshProject()
         {
-            // The project is re-parsed on the task queue. Scenes and zones are rebuilt, and assets
-            // are appended again.
+            // The project is re-parsed on the task queue. Assets, scenes and zones are rebuilt.
             QueueTask(new Action(() => { ParseProject(this.Project); }));
         }
     }

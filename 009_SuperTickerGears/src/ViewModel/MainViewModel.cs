@@ -173,6 +173,8 @@ namespace SuperTicker.Gears.ViewModel {
                     this.IsBusy = true;
                     this.PublisherModel.PublishModel.Publisher.Publish(null);
                     await Task.Delay(2000);
+                } catch (Exception ex) {
+                    ErrorLog.Log("DoPublish", ex);
                 } finally {
                     this.IsBusy = false;
                 }
