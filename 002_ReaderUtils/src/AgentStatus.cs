@@ -155,7 +155,7 @@ namespace ReaderUtils
 			}
 
 			// A trial connect marks the helper usable. If the server is down at construction time,
-			// every later HeartBeat fails even after the server recovers.
+			// HeartBeat tries again, so a server that recovers is used.
 			if (DBConnect())
 			{
 				m_dbOK = true;
@@ -177,8 +177,9 @@ namespace ReaderUtils
 		/// <returns></returns>
 		public bool HeartBeat(bool ok, string message, int minutes)
 		{
-			// This reflects only the constructor's test connection, not the current one.
-			if (!m_dbOK)
+			// A helper whose trial connect failed tries again here; without a connection string it
+			// never succeeds.
+			if (!m_dbOK && !(m_dbOK = DBConnect()))
 			{
 				errMsg = "Database not setup";
 				return false;
@@ -305,6 +306,11 @@ namespace ReaderUtils
 
 						m_dbCommand.ExecuteNonQuery();
 					}
+				}
+				else
+				{
+					// DBConnect has set errMsg.
+					return false;
 				}
 			}
 			catch (Exception ex)

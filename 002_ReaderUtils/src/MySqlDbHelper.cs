@@ -213,10 +213,9 @@ namespace ReaderUtils
                     cmd.Parameters.AddWithValue("keyName", keyName);
                     var val = cmd.ExecuteScalar();
 
-                    // ExecuteScalar gives null when no row matches. A DBNull column value is not
-                    // caught here, and Convert.ToString turns it into an empty string rather than
-                    // the default.
-                    if (val != null)
+                    // ExecuteScalar gives null when no row matches, and DBNull for a NULL value.
+                    // Both leave the default.
+                    if (val != null && val != DBNull.Value)
                     {
                         value = Convert.ToString(val);
                     }
@@ -301,7 +300,7 @@ namespace ReaderUtils
                     cmd.Parameters.AddWithValue("keyName", keyName);
                     var val = await cmd.ExecuteScalarAsync();
 
-                    if (val != null)
+                    if (val != null && val != DBNull.Value)
                     {
                         result = Convert.ToString(val);
                     }

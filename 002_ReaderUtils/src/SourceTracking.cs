@@ -91,50 +91,53 @@ namespace ReaderUtils
             int sourceId = 0;
 
             const string sqlLookup = "SELECT `ID` FROM `data_source` WHERE `app_guid`=@appGuid AND `data_type`=@dataType {0};";
-            // With no customId the match is on app and type only, so any row of that type may be
-            // returned, including ones that carry a customId.
-            var sqlCustomId = string.IsNullOrEmpty(customId) ? "" : " AND `customID`=@customId";
+            // With no customId only a row of that type without a customId matches.
+            var sqlCustomId = string.IsNullOrEmpty(customId) ? " AND IFNULL(`customID`,'')=''" : " AND `customID`=@customId";
             const string sqlAdd = "INSERT INTO `data_source` (`data_type`,`name`,`short_name`,`app_guid`,`app_name`,`url`,`customID`) VALUES (@dataType, @sourceName, @shortName, @appGuid, @appName, @url, @customId);";
 
-            // Lookup the source id for the source
-            using (var cmd = new MySqlCommand(string.Format(sqlLookup, sqlCustomId), db.GetConnection()))
+            try
             {
-                cmd.Parameters.AddWithValue("appGuid", appGuid);
-                cmd.Parameters.AddWithValue("dataType", sType.ToString());
-                // The customId parameter is always added. It is unused when the clause is omitted,
-                // and it is reused by the INSERT.
-                cmd.Parameters.AddWithValue("customId", customId);
+                // Lookup the source id for the source
+                using (var cmd = new MySqlCommand(string.Format(sqlLookup, sqlCustomId), db.GetConnection()))
+                {
+                    cmd.Parameters.AddWithValue("appGuid", appGuid);
+                    cmd.Parameters.AddWithValue("dataType", sType.ToString());
+                    // The customId parameter is always added. It is unused by the lookup without one,
+                    // and it is reused by the INSERT.
+                    cmd.Parameters.AddWithValue("customId", customId);
 
-                var result = cmd.ExecuteScalar();
-                // Lookup and insert are not atomic. Two concurrent callers can both miss and
-                // insert duplicate rows.
-                if (result == null || result == DBNull.Value)
-                {
-                    // Add a new ID
-                    isNewId = true;
-                    // The lookup parameters stay on the command, so the INSERT reuses appGuid,
-                    // dataType and customId.
-                    cmd.CommandText = sqlAdd;
-                    cmd.Parameters.AddWithValue("sourceName", sourceName);
-                    cmd.Parameters.AddWithValue("shortName", sourceNameAbbreviation);
-                    cmd.Parameters.AddWithValue("appName", appName);
-                    cmd.Parameters.AddWithValue("url", url);
-                    cmd.ExecuteNonQuery();
-                    // LastInsertedId is the auto-increment id of this insert, narrowed to int.
-                    sourceId = Convert.ToInt32(cmd.LastInsertedId);
-                }
-                else
-                {
-                    isNewId = false;
-                    sourceId = Convert.ToInt32(result);
+                    var result = cmd.ExecuteScalar();
+                    // Lookup and insert are not atomic. Two concurrent callers can both miss and
+                    // insert duplicate rows.
+                    if (result == null || result == DBNull.Value)
+                    {
+                        // Add a new ID
+                        isNewId = true;
+                        // The lookup parameters stay on the command, so the INSERT reuses appGuid,
+                        // dataType and customId.
+                        cmd.CommandText = sqlAdd;
+                        cmd.Parameters.AddWithValue("sourceName", sourceName);
+                        cmd.Parameters.AddWithValue("shortName", sourceNameAbbreviation);
+                        cmd.Parameters.AddWithValue("appName", appName);
+                        cmd.Parameters.AddWithValue("url", url);
+                        cmd.ExecuteNonQuery();
+                        // LastInsertedId is the auto-increment id of this insert, narrowed to int.
+                        sourceId = Convert.ToInt32(cmd.LastInsertedId);
+                    }
+                    else
+                    {
+                        isNewId = false;
+                        sourceId = Convert.ToInt32(result);
+                    }
                 }
             }
-
-            // An exception above skips this, which leaves a connection open that this method
-            // opened.
-            if (wasClosed)
+            finally
             {
-                db.Disconnect();
+                // Only a connection opened here is closed, also when the lookup or insert throws.
+                if (wasClosed)
+                {
+                    db.Disconnect();
+                }
             }
 
             return sourceId;
@@ -157,41 +160,46 @@ namespace ReaderUtils
             int sourceId = 0;
 
             const string sqlLookup = "SELECT `ID` FROM `data_source` WHERE `app_guid`=@appGuid AND `data_type`=@dataType {0};";
-            string sqlCustomId = String.IsNullOrEmpty(customId) ? "" : " AND `customID`=@customId";
+            string sqlCustomId = String.IsNullOrEmpty(customId) ? " AND IFNULL(`customID`,'')=''" : " AND `customID`=@customId";
             const string sqlAdd = "INSERT INTO `data_source` (`data_type`,`name`,`short_name`,`app_guid`,`app_name`,`url`,`customID`) VALUES (@dataType, @sourceName, @shortName, @appGuid, @appName, @url, @customId);";
 
-            // Lookup the source id for the source
-            using (var cmd = new MySqlCommand(string.Format(sqlLookup, sqlCustomId), await db.GetConnectionAsync()))
+            try
             {
-                cmd.Parameters.AddWithValue("appGuid", appGuid);
-                cmd.Parameters.AddWithValue("customId", customId);
-                cmd.Parameters.AddWithValue("dataType", sType.ToString());
+                // Lookup the source id for the source
+                using (var cmd = new MySqlCommand(string.Format(sqlLookup, sqlCustomId), await db.GetConnectionAsync()))
+                {
+                    cmd.Parameters.AddWithValue("appGuid", appGuid);
+                    cmd.Parameters.AddWithValue("customId", customId);
+                    cmd.Parameters.AddWithValue("dataType", sType.ToString());
 
-                // This runs synchronously even in the async path and blocks the thread during the
-                // lookup.
-                Object result = cmd.ExecuteScalar();
-                if (result == null || result == DBNull.Value)
-                {
-                    // Add a new ID
-                    isNewId = true;
-                    cmd.CommandText = sqlAdd;
-                    cmd.Parameters.AddWithValue("sourceName", sourceName);
-                    cmd.Parameters.AddWithValue("shortName", sourceNameAbbreviation);
-                    cmd.Parameters.AddWithValue("appName", appName);
-                    cmd.Parameters.AddWithValue("url", url);
-                    await cmd.ExecuteNonQueryAsync();
-                    sourceId = Convert.ToInt32(cmd.LastInsertedId);
-                }
-                else
-                {
-                    isNewId = false;
-                    sourceId = Convert.ToInt32(result);
+                    // This runs synchronously even in the async path and blocks the thread during the
+                    // lookup.
+                    Object result = cmd.ExecuteScalar();
+                    if (result == null || result == DBNull.Value)
+                    {
+                        // Add a new ID
+                        isNewId = true;
+                        cmd.CommandText = sqlAdd;
+                        cmd.Parameters.AddWithValue("sourceName", sourceName);
+                        cmd.Parameters.AddWithValue("shortName", sourceNameAbbreviation);
+                        cmd.Parameters.AddWithValue("appName", appName);
+                        cmd.Parameters.AddWithValue("url", url);
+                        await cmd.ExecuteNonQueryAsync();
+                        sourceId = Convert.ToInt32(cmd.LastInsertedId);
+                    }
+                    else
+                    {
+                        isNewId = false;
+                        sourceId = Convert.ToInt32(result);
+                    }
                 }
             }
-
-            if (wasClosed)
+            finally
             {
-                await db.DisconnectAsync();
+                if (wasClosed)
+                {
+                    await db.DisconnectAsync();
+                }
             }
 
             return sourceId;

@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using global::ReaderUtils;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -25,6 +28,24 @@ namespace SuperTicker.Tests.ReaderUtils
             }
         }
 
+        // Forwards a port to the database server until stopped: a server that comes up, then goes down.
+        static TcpListener Forward(int port)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var client = await listener.AcceptTcpClientAsync();
+                    var server = new TcpClient(TestDatabase.Server, TestDatabase.Port);
+                    _ = client.GetStream().CopyToAsync(server.GetStream());
+                    _ = server.GetStream().CopyToAsync(client.GetStream());
+                }
+            });
+            return listener;
+        }
+
         [Fact]
         public void AppValuesComeFromTheEntryAssembly()
         {
@@ -39,7 +60,7 @@ namespace SuperTicker.Tests.ReaderUtils
             var r = (object[])program.Run(() =>
             {
                 var tracking = new SourceTracking(MySqlDbHelperTests.Helper());
-                var results = new object[10];
+                var results = new object[12];
                 results[0] = tracking.GetSourceId("Weather One", "W1", SourceTracking.SourceType.Weather, "http://127.0.0.1/w");
                 results[1] = tracking.IsNew;
                 results[2] = tracking.GetSourceId("Other", "O", SourceTracking.SourceType.Weather);
@@ -50,12 +71,14 @@ namespace SuperTicker.Tests.ReaderUtils
                 results[7] = tracking.IsNew;
                 results[8] = tracking.GetSourceIdAsync("Story", "S", SourceTracking.SourceType.Story, null, "c2").Result;
                 results[9] = tracking.IsNew;
+                results[10] = tracking.GetSourceId("Story", "S", SourceTracking.SourceType.Story);
+                results[11] = tracking.IsNew;
                 return results;
             });
             try
             {
-                Assert.Equal(new object[] { true, r[0], false, true, true, r[6], false }, new[] { r[1], r[2], r[3], r[5], r[7], r[8], r[9] });
-                Assert.Equal(3, new[] { r[0], r[4], r[6] }.Distinct().Count());
+                Assert.Equal(new object[] { true, r[0], false, true, true, r[6], false, true }, new[] { r[1], r[2], r[3], r[5], r[7], r[8], r[9], r[11] });
+                Assert.Equal(4, new[] { r[0], r[4], r[6], r[10] }.Distinct().Count());
                 Assert.Equal("Weather,Weather One,W1," + program.Product + ",http://127.0.0.1/w,",
                     Row("SELECT data_type, name, short_name, app_name, url, customID FROM data_source WHERE ID=@id", r[0]));
                 Assert.Equal("Story,c2", Row("SELECT data_type, customID FROM data_source WHERE ID=@id", r[6]));
@@ -71,16 +94,24 @@ namespace SuperTicker.Tests.ReaderUtils
             {
                 var db = TestDatabase.Database;
                 var status = new AgentStatus(TestDatabase.Server, TestDatabase.Port, db, TestDatabase.User, TestDatabase.Password);
-                var results = new object[8];
+                var results = new object[11];
                 results[0] = status.HeartBeat(true, "started", 5);
                 results[1] = Row(rows, ReaderHelper.AppName);
                 MySqlDbHelperTests.Sql("INSERT INTO utility_status (Module, UtilityName, Status) VALUES ('Super Ticker', @p0, 'G')", ReaderHelper.AppName);
                 results[2] = status.HeartBeat(false, "stopped", 5);
                 results[3] = Row(rows, ReaderHelper.AppName);
 
-                var down = new AgentStatus("127.0.0.1", NormeVex.TcpTests.FreePort(), db, TestDatabase.User, TestDatabase.Password);
+                var port = NormeVex.TcpTests.FreePort();
+                var down = new AgentStatus("127.0.0.1", port, db, TestDatabase.User, TestDatabase.Password);
                 results[4] = down.HeartBeat(true, "", 5);
                 results[5] = down.errMsg;
+                // the server comes up, then goes down again
+                var forward = Forward(port);
+                results[8] = down.HeartBeat(true, "up", 5);
+                forward.Stop();
+                MySqlConnection.ClearAllPools();
+                results[9] = down.HeartBeat(true, "", 5);
+                results[10] = down.errMsg.StartsWith("Error connecting to the database");
                 var other = new AgentStatus(string.Format("server={0};port={1};user id={2};password={3};database=information_schema",
                     TestDatabase.Server, TestDatabase.Port, TestDatabase.User, TestDatabase.Password));
                 results[6] = other.HeartBeat(true, "", 5);
@@ -92,7 +123,8 @@ namespace SuperTicker.Tests.ReaderUtils
                 var id = ((string)r[1]).Split(',')[0];
                 Assert.Equal(id + ",G,started,2.1.0.7,1", r[1]);
                 Assert.Equal(id + ",R,stopped,2.1.0.7,1", r[3]);
-                Assert.Equal(new object[] { true, true, false, "Database not setup", false, "Invalid database schema" }, new[] { r[0], r[2], r[4], r[5], r[6], r[7] });
+                Assert.Equal(new object[] { true, true, false, "Database not setup", false, "Invalid database schema", true, false, true },
+                    new[] { r[0], r[2], r[4], r[5], r[6], r[7], r[8], r[9], r[10] });
             }
             finally { MySqlDbHelperTests.Sql("DELETE FROM utility_status WHERE UtilityName=@p0", program.Product); }
         }
