@@ -33,18 +33,24 @@ namespace GarmeDex.WPF
 
         protected virtual void OnSettingsChanged(DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is FlowSettingsModel old)
+            {
+                old.CurrentServerChanged -= OnCurrentServerChanged;
+            }
             if (Settings != null)
             {
-                Settings.CurrentServerChanged += (s2, e2) =>
-                {
-                    passwordBox.Password = Settings.CurrentFlowServer == null ? string.Empty : Settings.CurrentFlowServer.Password;
-                };
+                Settings.CurrentServerChanged += OnCurrentServerChanged;
                 passwordBox.Password = Settings.CurrentFlowServer == null ? string.Empty : Settings.CurrentFlowServer.Password;
             }
             else
             {
                 passwordBox.Password = string.Empty;
             }
+        }
+
+        private void OnCurrentServerChanged(object s2, EventArgs e2)
+        {
+            passwordBox.Password = Settings.CurrentFlowServer == null ? string.Empty : Settings.CurrentFlowServer.Password;
         }
 
         public static readonly DependencyProperty IsCheckingConnectionProperty = DependencyProperty.Register("IsCheckingConnection",

@@ -35,7 +35,8 @@ namespace SuperTicker.Tests.GarmeDex
             var added = new FlowServerSettingsModel(new FlowServerSettings { Name = "Flow2", Url = "http://127.0.0.1:1", Password = "pw" });
             copy.Servers.Add(added);
             copy.CurrentFlowServer = added;
-            Assert.Equal("Default", model.BackingStore.CurrentServerName);
+            copy.Servers[0].FlowUrl = "http://127.0.0.1:2";
+            Assert.Equal(new[] { "Default", null }, new[] { model.BackingStore.CurrentServerName, model.Servers[0].FlowUrl });
 
             model.Apply(copy);
             Assert.Equal(new[] { "Default", "Flow2" }, new[] { model.Servers[0].Name, model.Servers[1].Name });

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using NormeVex;
 using NormeVex.Collections;
+using NormeVex.Extensions;
 using NormeVex.ViewModel;
 
 namespace GarmeDex.WPF.ViewModel
@@ -24,8 +25,7 @@ namespace GarmeDex.WPF.ViewModel
         public void Apply(FlowSettings source)
         {
             CurrentServerName = source.CurrentServerName;
-            FlowServers = new FlowServerSettings[source.FlowServers.Length];
-            source.FlowServers.CopyTo(FlowServers, 0);
+            FlowServers = source.FlowServers.CloneSubArray(0, source.FlowServers.Length);
         }
 
 
@@ -174,7 +174,7 @@ namespace GarmeDex.WPF.ViewModel
 
   
     [Serializable]
-    public class FlowServerSettings : Serializable, ISettings
+    public class FlowServerSettings : Serializable, ISettings, ICloneable
     {
         private static readonly byte[] Key = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         private static readonly byte[] Vector = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
@@ -196,6 +196,13 @@ namespace GarmeDex.WPF.ViewModel
                 return decrypted!=null?Encoding.Unicode.GetString(decrypted):null;
             }
             set { SecurePassword = string.IsNullOrEmpty(value) ? null : Crypto.Encrypt(Encoding.Unicode.GetBytes(value)); }
+        }
+
+        public object Clone()
+        {
+            var copy = (FlowServerSettings)MemberwiseClone();
+            copy.SecurePassword = (byte[])SecurePassword?.Clone();
+            return copy;
         }
 
         public IList<object> RemoveBeforeSave()
