@@ -127,6 +127,6 @@ CREATE TABLE `smc_preferences` (
   `KeyValue` TEXT NULL
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
--- Scene types of Chameleon's templates (005_SybefenChameleon/Chameleon.xml): `table` is a template's
+-- Scene types of Chameleon's templates (Sybefen.Chameleon/Chameleon.xml): `table` is a template's
 -- DatabaseLink; the background template has none and is found by its name.
 INSERT INTO `scene_type` (`name`, `table`) VALUES ('Background', NULL), ('News', 'news'), ('Weather', 'weather'), ('Scores', 'scores');
