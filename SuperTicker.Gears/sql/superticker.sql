@@ -1,7 +1,7 @@
 -- SuperTicker Gears database (MySQL/MariaDB): every table and column the code reads or writes.
--- Chameleon publishing: 005_SybefenChameleon (Data/Access.cs, ViewModel/ProjectPublishModel.cs).
--- ReaderUtils: 002_ReaderUtils (MySqlDbHelper, SourceTracking, AgentStatus) and the Flow preferences.
--- Load into an empty database: mysql superticker < 009_SuperTickerGears/sql/superticker.sql
+-- Chameleon publishing: Sybefen.Chameleon (Data/Access.cs, ViewModel/ProjectPublishModel.cs).
+-- ReaderUtils: ReaderUtils (MySqlDbHelper, SourceTracking, AgentStatus) and the Flow preferences.
+-- Load into an empty database: mysql superticker < SuperTicker.Gears/sql/superticker.sql
 
 CREATE TABLE `sr_users_hub` (
   `ID` INT NOT NULL AUTO_INCREMENT,
