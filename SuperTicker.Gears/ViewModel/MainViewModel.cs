@@ -116,7 +116,7 @@ namespace SuperTicker.Gears.ViewModel {
                         this.PublisherModel = new PublishDialogViewModel(
                                 value,
                                 value?.Filename,
-                                "ST 3.0",
+                                ProductCodes.SuperTicker_3_0,
                                 this.Settings.DatabaseSettings.BackingStore
                             );
                         this.PublisherModel.PublishControl = this.PublishControl;
