@@ -241,16 +241,16 @@ namespace ReaderUtils
 
 						// Cleanup duplicate heartbeat records. If there are more than 1 records then cleanup
 						// the extras before updating the remaining record.
-						int rowCount = statusUtilId;
-						List<int> dupIndexes = new List<int>();
+						int rowId = statusUtilId;
+						List<int> duplicateIds = new List<int>();
 						// The reader must be fully drained and closed before any other command
 						// runs on this connection.
 						while (rdr.Read() == true)
 						{
 							if (!rdr.IsDBNull(0))
 							{
-								rowCount = rdr.GetInt32(0);
-								dupIndexes.Add(rowCount);
+								rowId = rdr.GetInt32(0);
+								duplicateIds.Add(rowId);
 							}
 						}
 
@@ -259,11 +259,11 @@ namespace ReaderUtils
 							rdr.Close();
 						}
 
-						foreach (int keyValue in dupIndexes)
+						foreach (int duplicateId in duplicateIds)
 						{
 							// The ids come from the database as integers, so formatting them into
 							// the SQL text cannot change the statement.
-							m_dbCommand.CommandText = string.Format("DELETE FROM utility_status WHERE id = {0}", keyValue);
+							m_dbCommand.CommandText = string.Format("DELETE FROM utility_status WHERE id = {0}", duplicateId);
 							m_dbCommand.ExecuteNonQuery();
 						}
 
