@@ -78,10 +78,10 @@ namespace Sybefen.Chameleon
 			if (cloneMatch.Success)
 			{
 				baseName = "^" + cloneMatch.Groups[3];
-				var tempInt = 0;
-				if (Int32.TryParse(cloneMatch.Groups[6].Value, out tempInt))
+				var parsedIndex = 0;
+				if (Int32.TryParse(cloneMatch.Groups[6].Value, out parsedIndex))
 				{
-					index = tempInt;
+					index = parsedIndex;
 				}
 				else
 				{
