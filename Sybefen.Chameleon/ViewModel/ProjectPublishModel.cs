@@ -338,7 +338,7 @@ namespace Sybefen.Chameleon.ViewModel
             List<AssetModel> assets = new List<AssetModel>();
             // The background template is the fallback topic for scenes and zones that match no
             // template. It may be absent.
-            var backgound = Manager.Templates.FirstOrDefault(x => x.Name.Equals("background", StringComparison.CurrentCultureIgnoreCase));
+            var background = Manager.Templates.FirstOrDefault(x => x.Name.Equals("background", StringComparison.CurrentCultureIgnoreCase));
             foreach (var graphic in project.Graphics)
             {
                 // Graphics whose names start with "!" are never published.
@@ -365,20 +365,20 @@ namespace Sybefen.Chameleon.ViewModel
                         // the background topic.
                         if (!graphic.IsCrawlBackground)
                         {
-                            foreach (var token in Manager.Templates)
+                            foreach (var template in Manager.Templates)
                             {
-                                bool isQueryMatch;
-                                if (token.Name == "Query" || token.Name == "Custom") //query based gfx
+                                bool matchesTemplate;
+                                if (template.Name == "Query" || template.Name == "Custom") //query based gfx
                                 {
                                     // For "Query" and "Custom" templates, the first tag's name up
                                     // to the first '.' is a prefix. It must start some object
                                     // name, ignoring case. For example, tag "Score.home" matches
                                     // the object "SCORE_1".
-                                    isQueryMatch = token.Tags.Any() && objectNames.Any(x => x.StartsWith(token.Tags[0].Name.Split('.')[0], true, System.Globalization.CultureInfo.InvariantCulture));
+                                    matchesTemplate = template.Tags.Any() && objectNames.Any(x => x.StartsWith(template.Tags[0].Name.Split('.')[0], true, System.Globalization.CultureInfo.InvariantCulture));
                                 }
                                 else
                                 {
-                                    isQueryMatch = token.Tags.Any(x =>
+                                    matchesTemplate = template.Tags.Any(x =>
                                     {
                                         // Array indices are removed from object names before
                                         // comparison, so "Player[3]" matches the tag "Player".
@@ -389,16 +389,16 @@ namespace Sybefen.Chameleon.ViewModel
                                         return isMatch;
                                     });
                                 }
-                                if (isQueryMatch)
-                                    scene.SupportedTopics.Add(token);
+                                if (matchesTemplate)
+                                    scene.SupportedTopics.Add(template);
                             }
                         }
                         // A scene that matches no template gets the background topic, when one
                         // exists.
                         if (scene.SupportedTopics.Count == 0)
                         {
-                            if (backgound != null)
-                                scene.SupportedTopics.Add(backgound); //include background as support for untokenized scenes
+                            if (background != null)
+                                scene.SupportedTopics.Add(background); //include background as support for untokenized scenes
                         }
                         scenes.Add(scene);
                     }
@@ -425,9 +425,9 @@ namespace Sybefen.Chameleon.ViewModel
             {
                 // A zone with no "topic"-type topics gets the background template as its only
                 // topic, when one exists.
-                if (zone.SupportedTopics.Count == 0 && backgound != null)
+                if (zone.SupportedTopics.Count == 0 && background != null)
                 {
-                    zone.SupportedTopics.Add(backgound); //set background topic as fallback for zone
+                    zone.SupportedTopics.Add(background); //set background topic as fallback for zone
                 }
             }
 
@@ -502,9 +502,9 @@ namespace Sybefen.Chameleon.ViewModel
                         return false;
                     }
                     // The group's hub id is looked up by name. If no row matches, the id is null.
-                    int? id = di.QueryValue("SELECT ID FROM sr_users_hub WHERE hub_name=@name", "@name", SelectedContentGroup) as int?;
+                    int? hubId = di.QueryValue("SELECT ID FROM sr_users_hub WHERE hub_name=@name", "@name", SelectedContentGroup) as int?;
                     Project project = new Project() { Name = ProjectName, Details = ProjectDetails, PublishedBy = PublishedBy,
-                        PublishedFrom = Environment.MachineName, Format = Format, Path = ProjectFilename, HubId = id};
+                        PublishedFrom = Environment.MachineName, Format = Format, Path = ProjectFilename, HubId = hubId};
                         
                     // A null id means the project row was not written. Zones, scenes and assets
                     // are then skipped, and the failure is logged as critical.
