@@ -20,12 +20,12 @@ namespace Sybefen.Chameleon.ViewModel
 			Explicits = new List<DynamicTag>();
 			Implicits = new List<DynamicTag>();
 
-			foreach (var o in graphic.Objects)
+			foreach (var graphicObject in graphic.Objects)
             {
                 // Object types other than these are ignored, and so is a name that is just "^".
-                if (o.Type == ObjectType.Text || o.Type == ObjectType.Image || o.Type == ObjectType.ChangerText)
+                if (graphicObject.Type == ObjectType.Text || graphicObject.Type == ObjectType.Image || graphicObject.Type == ObjectType.ChangerText)
                 {
-                    var objName = o.Name.ToLower();
+                    var objName = graphicObject.Name.ToLower();
                     if (objName.StartsWith("^") && objName.Length > 1)
                     {
                         //Now -> ^Now.Text or ^Clone3.Now.Image
@@ -34,7 +34,7 @@ namespace Sybefen.Chameleon.ViewModel
                         {
                             var tag = new DynamicTag();
                             tag.Name = objName.Remove(0, 1);
-                            tag.IsText = o.Type == ObjectType.Text || o.Type == ObjectType.ChangerText;
+                            tag.IsText = graphicObject.Type == ObjectType.Text || graphicObject.Type == ObjectType.ChangerText;
 
                             Implicits.Add(tag);
                             // HasNext is set by any now/next match, including "^now.", not only
@@ -58,7 +58,7 @@ namespace Sybefen.Chameleon.ViewModel
                         {
                             var tag = new DynamicTag();
                             tag.Name = objName.Remove(0, 1);
-                            tag.IsText = o.Type == ObjectType.Text || o.Type == ObjectType.ChangerText;
+                            tag.IsText = graphicObject.Type == ObjectType.Text || graphicObject.Type == ObjectType.ChangerText;
 
                             Implicits.Add(tag);
                         }
@@ -86,7 +86,7 @@ namespace Sybefen.Chameleon.ViewModel
                         {
                             var tag = new DynamicTag();
                             tag.Name = objName.Remove(0, 1);
-                            tag.IsText = o.Type == ObjectType.Text || o.Type == ObjectType.ChangerText;
+                            tag.IsText = graphicObject.Type == ObjectType.Text || graphicObject.Type == ObjectType.ChangerText;
 
                             Explicits.Add(tag);
                         }
