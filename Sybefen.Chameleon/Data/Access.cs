@@ -66,7 +66,7 @@ namespace Sybefen.Chameleon.Data
 
 			// Show ids are read before the transaction so their scene links can be removed before
 			// the shows themselves.
-			var rundownIds = db.QuerySet("SELECT ID FROM `show` WHERE projectID=@projectId", "@projectId", projectId);
+			var shows = db.QuerySet("SELECT ID FROM `show` WHERE projectID=@projectId", "@projectId", projectId);
 
 			// Deletion runs child tables first: rundown sets, show scenes, shows, then the project
 			// row, so no child is left pointing at a removed parent.
@@ -74,12 +74,12 @@ namespace Sybefen.Chameleon.Data
 			var parms = new Tuple<string, object>[] { Tuple.Create<string, object>("@projectId", projectId) };
 			var query = "DELETE FROM rundown_set WHERE projectID=@projectId";
 			db.Execute(query, parms);
-			foreach (dynamic rundownId in rundownIds)
+			foreach (dynamic show in shows)
 			{
-				if (rundownId.ID != null)
+				if (show.ID != null)
 				{
 					query = "DELETE FROM show_scene where showID=@showId";
-					db.Execute(query, new Tuple<string, object>[] { new Tuple<string, object>("@showId", rundownId.ID) });
+					db.Execute(query, new Tuple<string, object>[] { new Tuple<string, object>("@showId", show.ID) });
 				}
 			}
 			query = "DELETE FROM `show` WHERE projectID=@projectId";
