@@ -48,7 +48,7 @@ namespace GarmeDex.WPF
             }
         }
 
-        private void OnCurrentServerChanged(object s2, EventArgs e2)
+        private void OnCurrentServerChanged(object sender, EventArgs e)
         {
             passwordBox.Password = Settings.CurrentFlowServer == null ? string.Empty : Settings.CurrentFlowServer.Password;
         }
@@ -93,9 +93,9 @@ namespace GarmeDex.WPF
         private void AddServer(object sender, RoutedEventArgs e)
         {
             if (Settings == null) return;
-            var ns = new FlowServerSettingsModel(new FlowServerSettings {Name = "New Server"});
-            Settings.Servers.Add(ns);
-            Settings.CurrentFlowServer = ns;
+            var newServer = new FlowServerSettingsModel(new FlowServerSettings {Name = "New Server"});
+            Settings.Servers.Add(newServer);
+            Settings.CurrentFlowServer = newServer;
         }
 
         private void RemoveServer(object sender, RoutedEventArgs e)
