@@ -39,8 +39,7 @@ namespace GarmeDex.WPF.ViewModel
                 x => x.Name.Equals(CurrentServerName, StringComparison.CurrentCultureIgnoreCase));
             if (cur != null) return cur;
             CurrentServerName = FlowServers[0].Name;
-            cur = FlowServers[0];
-            return cur;
+            return FlowServers[0];
         }
 
         public IList<object> RemoveBeforeSave()
