@@ -10,7 +10,7 @@ namespace Sybefen.GraphicSDK {
             // A null or empty string yields opaque black instead of throwing, so a missing color
             // attribute still gives a usable color.
             if (string.IsNullOrEmpty(color)) {
-                return Color.FromArgb(255, 0, 0, 0);
+                return Colors.Black;
             }
 
             // Any other text goes through the WPF color converter, which throws on strings it
