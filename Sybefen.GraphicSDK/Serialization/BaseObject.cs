@@ -1,132 +1,156 @@
+using System;
 using System.Xml.Serialization;
 
-namespace Sybefen.GraphicSDK.Serialization {
+namespace Sybefen.GraphicSDK.Serialization
+{
     /// <summary>
-    /// Serialization object used to save/load edge settings of an object.
+    /// Represents data necessary to load BaseObject objects.
     /// </summary>
-    [System.Serializable]
-    public class Edge {
+    [Serializable]
+    [XmlInclude(typeof(TextObject))]
+    [XmlInclude(typeof(QuadObject))]
+    [XmlInclude(typeof(EmbeddedObject))]
+    public class BaseObject
+    {
         /// <summary>
-        /// These defaults apply when a file has no edge element: disabled, size 10, opaque black.
+        /// Initializes a new instance of a BaseObject class.
         /// </summary>
-        public Edge() {
-            Enabled = false;
-            Size = 10;
-            Color = "#FF000000";
-        }
-
-        public Edge(IEdge initialObj) {
-            Enabled = initialObj.Enabled;
-            Size = initialObj.Size;
-            // Colors are stored as strings through Tools, and StringToColor reads them back when
-            // loading.
-            Color = Tools.ColorToString(initialObj.Color);
-        }
-
-        /// <summary>
-        /// Gets or sets a value indicating whether edge rendering is enabled for this object.
-        /// </summary>
-        /// <value><c>true</c> if enabled; otherwise, <c>false</c>.</value>
-        [XmlAttribute("enabled")]
-        public bool Enabled { get; set; }
-
-        /// <summary>
-        /// Gets or sets the size of the edge in pixels.
-        /// </summary>
-        /// <value>The size.</value>
-        [XmlAttribute("size")]
-        public int Size { get; set; }
-
-        /// <summary>
-        /// Gets or sets the color of the edge.
-        /// </summary>
-        /// <value>The color.</value>
-        [XmlAttribute("color")]
-        public string Color { get; set; }
-    }
-
-    /// <summary>
-    /// Serialization object used to save/load face settings of an object.
-    /// </summary>
-    [System.Serializable]
-    public class Face {
-        /// <summary>
-        /// A face is on by default, unlike edge and shadow, so text without a face element still
-        /// renders its glyphs.
-        /// </summary>
-        public Face() {
-            Enabled = true;
-            Color = "#FF000000";
-        }
-
-        public Face(IFace initialObj) {
-            Enabled = initialObj.Enabled;
-            Color = Tools.ColorToString(initialObj.Color);
+        public BaseObject()
+        {
+            // XmlInclude on this class lets XmlSerializer write and read TextObject, QuadObject
+            // and EmbeddedObject where a BaseObject is declared. An Id of -1 marks an object with
+            // no id yet, and Project.Deserialize gives negative ids of graphic objects a fresh
+            // value on load.
+            Id = -1;
+            // Parents are stored by id, and -1 means the object has no parent.
+            ParentId = -1;
+            Alpha = 1;
+            Visible = true;
+            Locked = false;
+            Position = new Point();
+            Rotation = new Point();
+            // Scale defaults to 1 on every axis so an object keeps its size. Position and Rotation
+            // default to the origin, since a new Point holds 0, 0, 0.
+            Scale = new Point(1, 1, 1);
+            Type = ObjectType.Unknown;
+            MaskFile = null;
+            // -1 marks a missing mask size, matching the copy constructor's mapping of null.
+            MaskRectWidth = -1;
+            MaskRectHeight = -1;
+            SkipLastCrawlItem = false;
         }
 
         /// <summary>
-        /// Gets or sets a value indicating whether face rendering is enabled for this object.
+        /// Initializes a new instance of a BaseObject class.
         /// </summary>
-        /// <value><c>true</c> if enabled; otherwise, <c>false</c>.</value>
-        [XmlAttribute("enabled")]
-        public bool Enabled { get; set; }
-
-        /// <summary>
-        /// Gets or sets the color of the face of the object.
-        /// </summary>
-        /// <value>The color.</value>
-        [XmlAttribute("color")]
-        public string Color { get; set; }
-    }
-
-    /// <summary>
-    /// Serialization object used to save/load shadow settings of an object.
-    /// </summary>
-    [System.Serializable]
-    public class Shadow {
-        /// <summary>
-        /// A shadow is off by default, at 45 degrees with an offset of 10 and opaque black.
-        /// </summary>
-        public Shadow() {
-            Enabled = false;
-            Angle = 45;
-            Offset = 10;
-            Color = "#FF000000";
-        }
-
-        public Shadow(IShadow initialObj) {
-            Enabled = initialObj.Enabled;
-            Angle = initialObj.Angle;
-            Offset = initialObj.Offset;
-            Color = Tools.ColorToString(initialObj.Color);
+        /// <param name="initialObj">An existing IBaseObject from which to copy.</param>
+        public BaseObject(IBaseObject initialObj)
+        {
+            Id = initialObj.Id;
+            // The hierarchy is saved by parent id rather than by reference so it can round-trip
+            // through XML. A null Parent is written as -1.
+            ParentId = (initialObj.Parent == null) ? -1 : initialObj.Parent.Id;
+            Name = initialObj.Name;
+            Visible = initialObj.Visible;
+            Locked = initialObj.Locked;
+            Alpha = initialObj.Alpha;
+            // Position is built from the X, Y and Z members of the source object.
+            Position = new Point(initialObj.X, initialObj.Y, initialObj.Z);
+            // Rotation and Scale are copied into Point instances, whose x, y and z are written as
+            // XML attributes.
+            Rotation = new Point(initialObj.Rotation);
+            Scale = new Point(initialObj.Scale);
+            Type = initialObj.Type;
+            MaskFile = initialObj.MaskFile;
+            // XmlSerializer cannot write a nullable double as an attribute, so a null width or
+            // height is stored as -1.
+            MaskRectWidth = initialObj.MaskRectWidth ?? -1;
+            MaskRectHeight = initialObj.MaskRectHeight ?? -1;
+            SkipLastCrawlItem = initialObj.SkipLastCrawlItem;
         }
 
         /// <summary>
-        /// Gets or sets a value indicating whether shadow is enabled for this object.
+        /// Gets or sets the object's unique identifier.
         /// </summary>
-        /// <value><c>true</c> if enabled; otherwise, <c>false</c>.</value>
-        [XmlAttribute("enabled")]
-        public bool Enabled { get; set; }
+        [XmlAttribute("id")]
+        public long Id { get; set; }
 
         /// <summary>
-        /// Gets or sets the angle of the shadow in degrees.
+        /// Gets or sets the object's parent unique identifier in the object hierarchy.
         /// </summary>
-        /// <value>The angle.</value>
-        [XmlAttribute("angle")]
-        public int Angle { get; set; }
+        [XmlAttribute("parentId")]
+        public long ParentId { get; set; }
 
         /// <summary>
-        /// Gets or sets the shadow offset.
+        /// Gets or sets the name of the object.
         /// </summary>
-        /// <value>The offset.</value>
-        [XmlAttribute("offset")]
-        public int Offset { get; set; }
+        [XmlAttribute("name")]
+        public string Name { get; set; }
 
         /// <summary>
-        /// Gets or sets the color of the shadow.
+        /// Gets or sets the value indicating whether or not this object is visible.
         /// </summary>
-        /// <value>The color.</value>
-        [XmlAttribute("color")]
-        public string Color { get; set; }
+        [XmlAttribute("visible")]
+        public bool Visible { get; set; }
+
+        /// <summary>
+        /// Gets or sets the value indicating whether or not this object is locked.
+        /// </summary>
+        [XmlAttribute("locked")]
+        public bool Locked { get; set; }
+
+        /// <summary>
+        /// Gets or sets the objects' Alpha channel value from 0.0 (Transparent) to 1.0 (Opaque).
+        /// </summary>
+        [XmlAttribute("alpha")]
+        public double Alpha { get; set; }
+
+        /// <summary>
+        /// Gets or sets this object's type.
+        /// </summary>
+        [XmlAttribute("type")]
+        public ObjectType Type { get; set; }
+
+        /// <summary>
+        /// Gets or sets the object's mask filename.
+        /// </summary>
+        [XmlAttribute("mask")]
+        public string MaskFile { get; set; }
+
+        /// <summary>
+        /// Gets or sets the object's mask's width.
+        /// </summary>
+        [XmlAttribute("maskRectWidth")]
+        public double MaskRectWidth { get; set; }
+
+        /// <summary>
+        /// Gets or sets the object's mask's height.
+        /// </summary>
+        [XmlAttribute("maskRectHeight")]
+        public double MaskRectHeight { get; set; }
+
+        /// <summary>
+        /// Gets or sets the object's position in 3D space.
+        /// </summary>
+        [XmlElement("position")]
+        public Point Position { get; set; }
+
+        /// <summary>
+        /// Gets or sets a object's rotation in 3D space.
+        /// </summary>
+        [XmlElement("rotation")]
+        public Point Rotation { get; set; }
+
+        /// <summary>
+        /// Gets or sets the object's scaling in 3D space.
+        /// </summary>
+        [XmlElement("scale")]
+        public Point Scale { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether or not to skip the object during Crawl rendering.
+        /// </summary>
+        [XmlElement("skipLastCrawlItem")]
+        public bool SkipLastCrawlItem { get; set; }
     }
 }
