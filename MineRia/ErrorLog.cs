@@ -884,8 +884,8 @@ namespace MineRia
         /// </summary>
         static void RaiseMessageLogged(ErrorLogType type, String message)
         {
-            LogEventHandler d = MessageLogged;
-            if (d != null)
+            LogEventHandler handler = MessageLogged;
+            if (handler != null)
             {
                 lock (queueLock)
                 {
@@ -912,7 +912,7 @@ namespace MineRia
                                 }
                                 if (queue == null || queue.Count == 0)
                                     break;
-                                d(queue);
+                                handler(queue);
                             }
                         }
                         finally
