@@ -138,7 +138,7 @@ namespace MineRia
         // Summary:
         //	This function deletes log files older than the date param.
         //
-        static public void FlushOldLogs(DateTime FileTime)
+        static public void FlushOldLogs(DateTime cutoff)
         {
             try
             {
@@ -149,8 +149,8 @@ namespace MineRia
                 FileInfo[] rgFiles = di.GetFiles("*.log");
                 foreach (FileInfo fi in rgFiles)
                 {
-                    // Only files last written before FileTime are deleted.
-                    if (fi.LastWriteTime < FileTime)
+                    // Only files last written before cutoff are deleted.
+                    if (fi.LastWriteTime < cutoff)
                     {
                         // A file that cannot be deleted, such as the open current log, is skipped
                         // and the loop goes on.
