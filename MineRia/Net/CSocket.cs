@@ -250,11 +250,11 @@ namespace MineRia.Net
                     
                     if (!IPAddress.TryParse(hostName, out var ipAddress))
 					{
-						string x = ResolveHost(hostName);
-						IPAddress[] ipaddress = Dns.GetHostAddresses(hostName);
-						if (ipaddress != null)
+						string resolvedHost = ResolveHost(hostName);
+						IPAddress[] addresses = Dns.GetHostAddresses(hostName);
+						if (addresses != null)
 						{
-							foreach (IPAddress address in ipaddress)
+							foreach (IPAddress address in addresses)
 							{
 								if (address.AddressFamily == AddressFamily.InterNetwork)
 								{
