@@ -286,9 +286,7 @@ namespace MineRia.Net
 						{
 							sslStream = new SslStream(Client.GetStream());
 
-							string serverName = hostName;
-
-							sslStream.AuthenticateAsClient(serverName);
+							sslStream.AuthenticateAsClient(hostName);
 
 							byte[] ssl_buf = new byte[2048];
 							sslStream.Read(ssl_buf, 0, ssl_buf.Length);
@@ -463,9 +461,8 @@ namespace MineRia.Net
 							stream.Close();
 						}
 					}
-					catch (Exception ex)
+					catch (Exception)
 					{
-						var dummy = ex.Message;
 					}
 					Client.Close();
 					Client = null;
