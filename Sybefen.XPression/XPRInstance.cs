@@ -88,15 +88,15 @@ namespace Sybefen.XPression
                     bounds.Value.Y >= 0 && bounds.Value.Y < frame.Height &&
                     bounds.Value.Width > 0 && bounds.Value.Height > 0)
                 {
-                    using (Bitmap test = new Bitmap(bounds.Value.Width, bounds.Value.Height, PixelFormat.Format32bppArgb))
+                    using (Bitmap cropped = new Bitmap(bounds.Value.Width, bounds.Value.Height, PixelFormat.Format32bppArgb))
                     {
-                        using (Graphics t = Graphics.FromImage(test))
+                        using (Graphics graphics = Graphics.FromImage(cropped))
                         {
-                            t.DrawImage(frame, new Rectangle(0, 0, test.Width, test.Height), bounds.Value, GraphicsUnit.Pixel);
+                            graphics.DrawImage(frame, new Rectangle(0, 0, cropped.Width, cropped.Height), bounds.Value, GraphicsUnit.Pixel);
                         }
                         // The bitmap is disposed right after postProcess returns, so the callback
                         // must copy it if it needs to keep it.
-                        postProcess(test);
+                        postProcess(cropped);
                         return true;
                     }
                 }
@@ -112,7 +112,7 @@ namespace Sybefen.XPression
         /// created here if no render has made it yet. The object is deleted afterwards even if
         /// creating it succeeded but rendering failed.
         /// </summary>
-        public bool Render(xpFont obj, Action<Bitmap> postProcess)
+        public bool Render(xpFont font, Action<Bitmap> postProcess)
         {
             bool ret = false;
             // RenderScene is shared by every preview, so creating, rendering and deleting
@@ -122,15 +122,15 @@ namespace Sybefen.XPression
                 if (RenderScene == null && Engine.CreateScene(false, out var renderScene))
                     RenderScene = renderScene;
                 if (RenderScene != null &&
-                    RenderScene.CreateObject("Text", out var test, null) == true)
+                    RenderScene.CreateObject("Text", out var sample, null) == true)
                 {
-                    var text = test as xpTextObject;
-                    text.CurrentFont = obj;
+                    var text = sample as xpTextObject;
+                    text.CurrentFont = font;
                     text.Text = "Aa";
 
-                    ret = Render(test, postProcess);
+                    ret = Render(sample, postProcess);
 
-                    RenderScene.DeleteObject(test);
+                    RenderScene.DeleteObject(sample);
                 }
             }
 
