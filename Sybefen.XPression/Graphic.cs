@@ -545,13 +545,13 @@ namespace Sybefen.XPression
 		public IFont CreateFont ()
 		{
 			var scene = GetScene ();
-			  return new Font ((scene.Project as xpProject).CreateFont ());
+			  return new Font (scene.Project.CreateFont ());
 		}
 
 		public IMaterial CreateMaterial ()
 		{
 			var scene = GetScene ();
-			return new Material ((scene.Project as xpProject).CreateMaterial ());
+			return new Material (scene.Project.CreateMaterial ());
 		}
 
 		public void DeleteObject (IBaseObject obj)

@@ -18,8 +18,8 @@ namespace Sybefen.XPression
             : base(obj)
         {
             Scene = scene;
-            SceneWidth = (scene as IxpScene).Width;
-            SceneHeight = (scene as IxpScene).Height;
+            SceneWidth = scene.Width;
+            SceneHeight = scene.Height;
             GetParentPosition(BackingStore, out parentX, out parentY, out parentZ);
         }
 

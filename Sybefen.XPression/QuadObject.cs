@@ -12,7 +12,7 @@ namespace Sybefen.XPression
     {
         private xpQuadObject obj;
 
-        public QuadObject(xpScene scene, xpQuadObject obj = null) : base(scene, obj as xpBaseObject)
+        public QuadObject(xpScene scene, xpQuadObject obj = null) : base(scene, obj)
         {
             this.obj = obj;
         }
@@ -141,8 +141,8 @@ namespace Sybefen.XPression
                 {
                     shader.SetFileName(filename);
                     shader.ReloadFile();
-                    obj.Width = (float)shader.Width;
-                    obj.Height = (float)shader.Height;
+                    obj.Width = shader.Width;
+                    obj.Height = shader.Height;
                     ret = true;
                 }
             }

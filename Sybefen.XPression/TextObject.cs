@@ -13,7 +13,7 @@ namespace Sybefen.XPression
         private xpTextObject obj;
         private double Padding = 10.0;
 
-        public TextObject(xpScene scene, xpTextObject obj = null) : base(scene, obj as xpBaseObject)
+        public TextObject(xpScene scene, xpTextObject obj = null) : base(scene, obj)
         {
             this.obj = obj;
         }
