@@ -10,23 +10,23 @@ namespace Sybefen.XPression
     /// </summary>
     class QuadObject : Object, IQuadObject
     {
-        private xpQuadObject obj;
+        private xpQuadObject quad;
 
         public QuadObject(xpScene scene, xpQuadObject obj = null) : base(scene, obj)
         {
-            this.obj = obj;
+            quad = obj;
         }
 
         public override ObjectType ObjectType => ObjectType.Quad;
 
         public double Width
         {
-            get { return obj.Width; }
+            get { return quad.Width; }
             set
             {
                 // Rounds to a whole number before storing, for example 99.5 becomes 100, so the
                 // engine only receives integral sizes.
-                obj.Width = (float)(int)Math.Round(value);
+                quad.Width = (float)(int)Math.Round(value);
             }
         }
 
@@ -71,10 +71,10 @@ namespace Sybefen.XPression
 
         public double Height
         {
-            get { return obj.Height; }
+            get { return quad.Height; }
             set
             {
-                obj.Height = (float)(int)Math.Round(value);
+                quad.Height = (float)(int)Math.Round(value);
             }
         }
 
@@ -99,7 +99,7 @@ namespace Sybefen.XPression
             string filename = null;
 
             xpMaterial material;
-            if (obj.GetMaterial(0, out material))
+            if (quad.GetMaterial(0, out material))
             {
                 xpBaseShader shader;
                 for (int i = 0; i < material.ShaderCount; ++i)
@@ -128,10 +128,10 @@ namespace Sybefen.XPression
             bool ret = false;
             if (!string.IsNullOrEmpty(filename) && System.IO.File.Exists(filename))
             {
-                if (!obj.GetMaterial(0, out var material))
+                if (!quad.GetMaterial(0, out var material))
                 {
                     material = XPRInstance.Instance.Engine.CreateMaterial();
-                    obj.SetMaterial(0, material);
+                    quad.SetMaterial(0, material);
                 }
 
                 while (material.ShaderCount > 0)
@@ -141,8 +141,8 @@ namespace Sybefen.XPression
                 {
                     shader.SetFileName(filename);
                     shader.ReloadFile();
-                    obj.Width = shader.Width;
-                    obj.Height = shader.Height;
+                    quad.Width = shader.Width;
+                    quad.Height = shader.Height;
                     ret = true;
                 }
             }

@@ -10,22 +10,22 @@ namespace Sybefen.XPression
     /// </summary>
     class TextObject : Object, ITextObject
     {
-        private xpTextObject obj;
+        private xpTextObject textObject;
         private double Padding = 10.0;
 
         public TextObject(xpScene scene, xpTextObject obj = null) : base(scene, obj)
         {
-            this.obj = obj;
+            textObject = obj;
         }
 
         public override ObjectType ObjectType => ObjectType.Text;
 
         public string Text
         {
-            get { return obj.Text; }
+            get { return textObject.Text; }
             set
             {
-                obj.Text = value;
+                textObject.Text = value;
             }
         }
 
@@ -33,7 +33,7 @@ namespace Sybefen.XPression
         {
             get
             {
-                var box = obj.OnlineBoundingBox;
+                var box = textObject.OnlineBoundingBox;
                 return box.Width + Padding * 2.0;
             }
         }
@@ -42,7 +42,7 @@ namespace Sybefen.XPression
         {
             get
             {
-                var box = obj.OnlineBoundingBox;
+                var box = textObject.OnlineBoundingBox;
                 return box.Height;
             }
         }
@@ -71,10 +71,10 @@ namespace Sybefen.XPression
 
         public IFont Font
         {
-            get { return new Font(obj.CurrentFont); }
+            get { return new Font(textObject.CurrentFont); }
             set
             {
-                obj.CurrentFont = (value as Font).BackingStore;
+                textObject.CurrentFont = (value as Font).BackingStore;
             }
         }
 
@@ -112,11 +112,11 @@ namespace Sybefen.XPression
         {
             get
             {
-                return Metadata.GetMetaData(obj, "format");
+                return Metadata.GetMetaData(textObject, "format");
             }
             set
             {
-                Metadata.SetMetaData(obj, "format", value);
+                Metadata.SetMetaData(textObject, "format", value);
             }
         }
 
@@ -126,10 +126,10 @@ namespace Sybefen.XPression
         /// </summary>
         public bool UpperCase
         {
-            get { return obj.CurrentFont.SmallCaps == 100; }
+            get { return textObject.CurrentFont.SmallCaps == 100; }
             set
             {
-                obj.CurrentFont.SmallCaps = value ? 100 : 0;
+                textObject.CurrentFont.SmallCaps = value ? 100 : 0;
             }
         }
     }
