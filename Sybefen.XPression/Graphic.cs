@@ -234,8 +234,7 @@ namespace Sybefen.XPression
 					xpScene child;
 					if ( sceneGroup.GetScene (i, out child) )
 					{
-						var items = RefreshObjects (child);
-						allObjects.AddRange (items);
+						allObjects.AddRange (RefreshObjects (child));
 					}
 				}
 			}
@@ -513,10 +512,10 @@ namespace Sybefen.XPression
 		public ITextObject CreateText ()
 		{
 			var scene = GetScene ();
-			xpBaseObject value = null;
-			if ( scene.CreateObject ("Text", out value) )
+			xpBaseObject created = null;
+			if ( scene.CreateObject ("Text", out created) )
 			{
-				return new TextObject (scene, value as xpTextObject);
+				return new TextObject (scene, created as xpTextObject);
 			}
 
 			return null;
@@ -525,15 +524,15 @@ namespace Sybefen.XPression
 		public IQuadObject CreateQuad ()
 		{
 			var scene = GetScene ();
-			xpBaseObject value = null;
+			xpBaseObject created = null;
 			if ( _Objects == null )
 				_Objects = RefreshObjects (scene);
-			if ( scene.CreateObject ("Quad", out value) )
+			if ( scene.CreateObject ("Quad", out created) )
 			{
 				// Unlike other Create methods, only quads are added to the cached list and hooked
 				// for re-render. The list is filled above, before the quad exists, if Objects has
 				// not been read yet.
-				var obj = new QuadObject (scene, value as xpQuadObject);
+				var obj = new QuadObject (scene, created as xpQuadObject);
 				obj.PropertyChanged += HandleObjectPropertyChanged;
 				_Objects.Add (obj);
 				return obj;
