@@ -544,13 +544,13 @@ namespace Sybefen.XPression
 		public IFont CreateFont ()
 		{
 			var scene = GetScene ();
-			  return new Font (scene.Project.CreateFont ());
+			  return new Font ((scene.Project as xpProject).CreateFont ());
 		}
 
 		public IMaterial CreateMaterial ()
 		{
 			var scene = GetScene ();
-			return new Material (scene.Project.CreateMaterial ());
+			return new Material ((scene.Project as xpProject).CreateMaterial ());
 		}
 
 		public void DeleteObject (IBaseObject obj)

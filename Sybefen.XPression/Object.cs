@@ -18,8 +18,8 @@ namespace Sybefen.XPression
             : base(obj)
         {
             Scene = scene;
-            SceneWidth = scene.Width;
-            SceneHeight = scene.Height;
+            SceneWidth = (scene as IxpScene).Width;
+            SceneHeight = (scene as IxpScene).Height;
             GetParentPosition(BackingStore, out parentX, out parentY, out parentZ);
         }
 

@@ -12,7 +12,7 @@ namespace Sybefen.XPression
     {
         private xpQuadObject quad;
 
-        public QuadObject(xpScene scene, xpQuadObject obj = null) : base(scene, obj)
+        public QuadObject(xpScene scene, xpQuadObject obj = null) : base(scene, obj as xpBaseObject)
         {
             quad = obj;
         }
@@ -141,8 +141,8 @@ namespace Sybefen.XPression
                 {
                     shader.SetFileName(filename);
                     shader.ReloadFile();
-                    quad.Width = shader.Width;
-                    quad.Height = shader.Height;
+                    quad.Width = (float)shader.Width;
+                    quad.Height = (float)shader.Height;
                     ret = true;
                 }
             }

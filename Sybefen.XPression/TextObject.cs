@@ -13,7 +13,7 @@ namespace Sybefen.XPression
         private xpTextObject textObject;
         private double Padding = 10.0;
 
-        public TextObject(xpScene scene, xpTextObject obj = null) : base(scene, obj)
+        public TextObject(xpScene scene, xpTextObject obj = null) : base(scene, obj as xpBaseObject)
         {
             textObject = obj;
         }
