@@ -81,7 +81,7 @@ namespace NormeVex.ViewModel
         /// </summary>
         /// <param name="dispatcher">The dispatcher that controls the UI thread.</param>
         /// <param name="action">The inner code to run</param>
-        public new static void InvokeAction(Dispatcher dispatcher, Action action)
+        public static void InvokeAction(Dispatcher dispatcher, Action action)
         {
             // CurrentDispatcher belongs to the calling thread, so CheckAccess below is then true
             // and the action runs inline.
@@ -124,7 +124,7 @@ namespace NormeVex.ViewModel
         /// Use ScheduleAction instead of Dispatcher.Invoke to safely minimize your use of the Dispatcher.
         /// </summary>
         /// <param name="action">The inner code to run.</param>
-        public static new void ScheduleAction(Dispatcher dispatcher, Action action)
+        public static void ScheduleAction(Dispatcher dispatcher, Action action)
         {
             if (dispatcher == null)
                 dispatcher = Dispatcher.CurrentDispatcher;
