@@ -63,7 +63,7 @@ namespace NormeVex
         /// </summary>
         public static string ToString(TimeSpan time)
         {
-            return String.Format("{0}:{1:D2}", (int)(time.TotalMinutes), (int)(time.Seconds));
+            return String.Format("{0}:{1:D2}", (int)(time.TotalMinutes), time.Seconds);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace NormeVex.Converters
                 }
                 else if (value is int)
                 {
-                    return TimeSpan.FromSeconds((double)((int)value)).ToString();
+                    return TimeSpan.FromSeconds((int)value).ToString();
                 }
             }
             catch (Exception err)
