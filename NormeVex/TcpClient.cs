@@ -92,8 +92,8 @@ namespace NormeVex
         {
             GetBytes(id.Length);
 
-            Byte[] nBytes = GetBytes(8);
-            Byte[] bytes = GetBytes(BitConverter.ToInt64(nBytes, 0));
+            Byte[] lengthBytes = GetBytes(8);
+            Byte[] bytes = GetBytes(BitConverter.ToInt64(lengthBytes, 0));
 
             return bytes;
         }
@@ -115,10 +115,10 @@ namespace NormeVex
 
         public T GetObject<T>()
         {
-            var r = new DataContractSerializer(typeof(T));
+            var serializer = new DataContractSerializer(typeof(T));
 
             using (var stream = new MemoryStream(GetBytes()))
-                return (T)r.ReadObject(stream);
+                return (T)serializer.ReadObject(stream);
         }
 
         protected void SendBytes(Byte[] header, Byte[] bytes)
@@ -165,11 +165,11 @@ namespace NormeVex
 
         public void SendObject(object o)
         {
-            var r = new DataContractSerializer(o != null ? o.GetType() : typeof(object));
+            var serializer = new DataContractSerializer(o != null ? o.GetType() : typeof(object));
 
             using (var stream = new MemoryStream())
             {
-                r.WriteObject(stream, o);
+                serializer.WriteObject(stream, o);
                 SendBytes(stream.ToArray());
             }
         }
@@ -193,13 +193,13 @@ namespace NormeVex
 
                     if (Async && client.Connected && client.Available > 0)
                     {
-                        DataAvailableHandler rFunc = DataAvailable;
+                        DataAvailableHandler handler = DataAvailable;
 
-                        if (rFunc != null && !abort.WaitOne(0))
+                        if (handler != null && !abort.WaitOne(0))
                         {
                             try
                             {
-                                rFunc(this);
+                                handler(this);
                             }
                             catch (IOException)
                             {
@@ -222,10 +222,10 @@ namespace NormeVex
 
         private void RaiseDisconnected()
         {
-            EventHandler<DisconnectedHandlerEventArgs> rFunc = Disconnected;
+            EventHandler<DisconnectedHandlerEventArgs> handler = Disconnected;
 
-            if (rFunc != null)
-                rFunc(this, new DisconnectedHandlerEventArgs{ OtherPartyInitiated = !weInitiatedShutdown});
+            if (handler != null)
+                handler(this, new DisconnectedHandlerEventArgs{ OtherPartyInitiated = !weInitiatedShutdown});
         }
 
         public void Dispose()

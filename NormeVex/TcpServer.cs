@@ -41,9 +41,9 @@ namespace NormeVex
                     try
                     {
                         System.Net.Sockets.TcpClient client = listener.AcceptTcpClient();
-                        AcceptedClientHandler hFunc = AcceptedClient;
+                        AcceptedClientHandler handler = AcceptedClient;
 
-                        if (hFunc != null)
+                        if (handler != null)
                         {
                             // A failing factory or handler is logged and the connection closed, so
                             // the server keeps listening and the process is not brought down.
@@ -51,7 +51,7 @@ namespace NormeVex
                             try
                             {
                                 accepted = factory.CreateClient(client, async);
-                                hFunc(accepted);
+                                handler(accepted);
                             }
                             catch (Exception ex)
                             {
