@@ -30,10 +30,10 @@ namespace NormeVex
             // case, such as "a" and "A", Add throws ArgumentException here.
             CopyDictionary(dic, BackingStore);
         }
-        public CustomDynamic(CustomDynamic obj)
+        public CustomDynamic(CustomDynamic other)
         {
             BackingStore = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            CopyDictionary(obj.BackingStore, BackingStore);
+            CopyDictionary(other.BackingStore, BackingStore);
         }
 
         public CustomDynamic Clone()
@@ -58,9 +58,9 @@ namespace NormeVex
                 }
                 else if (kv.Value != null && kv.Value.GetType() == typeof(List<object>))
                 {
-                    var val2 = new List<object>();
-                    CopyList(kv.Value as List<object>, val2);
-                    dst.Add(kv.Key, val2);
+                    var listCopy = new List<object>();
+                    CopyList(kv.Value as List<object>, listCopy);
+                    dst.Add(kv.Key, listCopy);
                 }
                 else
                 {
@@ -88,9 +88,9 @@ namespace NormeVex
                     }
                     else if (val.GetType() == typeof(List<object>))
                     {
-                        var val2 = new List<object>();
-                        CopyList(val as List<object>, val2);
-                        dst.Add(val2);
+                        var listCopy = new List<object>();
+                        CopyList(val as List<object>, listCopy);
+                        dst.Add(listCopy);
                     }
                     else
                     {
@@ -171,9 +171,9 @@ namespace NormeVex
         /// Merges deep copies of the other record's entries into this one. A key that is already
         /// present, in any letter case, throws, and the entries added before it stay.
         /// </summary>
-        public void Add(CustomDynamic obj)
+        public void Add(CustomDynamic other)
         {
-            CopyDictionary(obj.BackingStore, BackingStore);
+            CopyDictionary(other.BackingStore, BackingStore);
         }
 
         public void Clear()
