@@ -134,17 +134,17 @@ namespace NormeVex.Data
                 }
                 // A pooled context may have been closed or broken since it was returned, so only
                 // an open connection is handed out.
-                var con = contextPool.Dequeue();
-                if (con == null || con.Connection == null || con.Connection.State != ConnectionState.Open)
+                var pooled = contextPool.Dequeue();
+                if (pooled == null || pooled.Connection == null || pooled.Connection.State != ConnectionState.Open)
                 {
-                    if (con != null)
-                        con.Dispose();
+                    if (pooled != null)
+                        pooled.Dispose();
                     // Discards the stale context and tries again; the recursion ends when the pool
                     // runs out of stale entries and a new context is created. The lock is
                     // reentrant on the same thread, so the nested call does not deadlock.
                     return GetContext();
                 }
-                return con;
+                return pooled;
             }
         }
 
@@ -205,7 +205,7 @@ namespace NormeVex.Data
             // Failures are logged and turned into a null result; callers must check for null
             // instead of catching.
             TContext context = null;
-            using (var _log = new Logger("DbAccess.CreateContext"))
+            using (var log = new Logger("DbAccess.CreateContext"))
                 try
                 {
                     context = creationFunc(connectionString);
@@ -214,7 +214,7 @@ namespace NormeVex.Data
                     // creation.
                     if (context.Connection == null || context.Connection.State == ConnectionState.Broken)
                     {
-                        _log.Error("Connection to the database has been lost.");
+                        log.Error("Connection to the database has been lost.");
                         context.Dispose();
                         return null;
                     }
@@ -235,7 +235,7 @@ namespace NormeVex.Data
                 }
                 catch (Exception err)
                 {
-                    _log.Exception(err);
+                    log.Exception(err);
                     if (context != null)
                         context.Dispose();
                     return default(TContext);
@@ -250,7 +250,7 @@ namespace NormeVex.Data
         {
             // Unlike CreateContext, exceptions propagate so the caller can show why creation
             // failed, and database creation is off by default.
-            using (var log = new FunctionTimer("CreateContextNoCatch"))
+            using (var timer = new FunctionTimer("CreateContextNoCatch"))
             {
                 TContext context = creationFunc(connectionString);
 
