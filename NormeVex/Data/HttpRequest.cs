@@ -35,9 +35,9 @@ namespace NormeVex.Data
 
                 using (var response = request.GetResponse())
                 {
-                    using (var stream = new StreamReader(response.GetResponseStream()))
+                    using (var reader = new StreamReader(response.GetResponseStream()))
                     {
-                        res = stream.ReadToEnd();
+                        res = reader.ReadToEnd();
                     }
                 }
             }
@@ -80,9 +80,9 @@ namespace NormeVex.Data
         {
             if (response != null)
             {
-                using (var stream = new StreamReader(response.GetResponseStream()))
+                using (var reader = new StreamReader(response.GetResponseStream()))
                 {
-                    return stream.ReadToEnd();
+                    return reader.ReadToEnd();
                 }
             }
             // A null response from a failed Get reads as an empty string, so failure and an empty

@@ -12,11 +12,11 @@ namespace NormeVex.Reflection
         {
 	        var plugins = new List<T>();
 
-            foreach (string fileOn in Directory.GetFiles(folder, searchPattern))
+            foreach (string file in Directory.GetFiles(folder, searchPattern))
             {
                 // Load and type-enumeration errors are not caught, so one bad file stops loading
                 // for all plugins.
-                Type[] assemTypes = Assembly.LoadFrom(fileOn).GetTypes();
+                Type[] assemTypes = Assembly.LoadFrom(file).GetTypes();
                 Type desired = typeof(T);
 
                 foreach (Type type in assemTypes)
@@ -44,7 +44,7 @@ namespace NormeVex.Reflection
 
 		public static List<MethodInfo> FindFunctions(Assembly assembly, Type[] parameters)
 		{
-			List<MethodInfo> list = new List<MethodInfo>();
+			List<MethodInfo> matches = new List<MethodInfo>();
 
 			Type[] types = assembly.GetTypes();
 			// Types are compared by short name only, so same-named types from different namespaces
@@ -61,13 +61,13 @@ namespace NormeVex.Reflection
 					{
 						if (parameterInfo.Select(x => x.ParameterType.Name).ToList().SequenceEqual(paramNames))	// Yes, so do the types match..?
 						{
-							list.Add(method);	// Yes, so add the method to the list
+							matches.Add(method);	// Yes, so add the method to the list
 						}
 					}
 				}
 			}
 
-			return list;
+			return matches;
 		}
     }
 }
