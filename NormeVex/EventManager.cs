@@ -31,11 +31,11 @@ namespace NormeVex {
 			}
 		}
 
-		public static void UnregisterEvent(string id, AutoResetEvent newEvent) {
+		public static void UnregisterEvent(string id, AutoResetEvent registeredEvent) {
 			lock(eventLock) {
 				List<AutoResetEvent> eventList;
 				if(eventMap.TryGetValue(id, out eventList)) {
-					eventList.Remove(newEvent);
+					eventList.Remove(registeredEvent);
 				}
 			}
 		}

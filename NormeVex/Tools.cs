@@ -33,10 +33,10 @@ namespace NormeVex
         /// <summary>
         /// Null when the assembly has no title attribute.
         /// </summary>
-        public static string GetTitleAttribute(Assembly a)
+        public static string GetTitleAttribute(Assembly assembly)
         {
             // Get all Title attributes on this assembly
-            object[] attributes = a.GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
+            object[] attributes = assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
             // If there aren't any Title attributes, return null
             if (attributes.Length == 0)
                 return null;
@@ -47,7 +47,7 @@ namespace NormeVex
         /// <summary>
         /// Unparsable input gives 0, which looks the same as a real "0".
         /// </summary>
-        public static int GoodTryGetValue(string text)
+        public static int ParseIntOrZero(string text)
         {
             int result;
             if (Int32.TryParse(text, out result))
