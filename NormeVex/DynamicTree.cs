@@ -7,7 +7,7 @@ namespace NormeVex
 
     public class DynamicTree 
     {
-        static Regex part_exp = new Regex(@"((\w|\s)+)((\[(\d+)\])*)?");
+        static Regex segmentPattern = new Regex(@"((\w|\s)+)((\[(\d+)\])*)?");
 
         public DynamicTree()
         {
@@ -18,19 +18,19 @@ namespace NormeVex
         {
             // Lowercasing makes paths case-insensitive, so "A.B" and "a.b" reach the same node.
             var names = name.ToLower().Split('.');
-            dynamic result = Root;
+            dynamic node = Root;
             // Every segment except the last becomes a node, and the last segment holds the value.
             for (int i = 0; i < names.Length - 1; i++)
-                result = AddDirectChild(result, names[i]);
-            return AddDirectValue(result, names.Last(), value);
+                node = AddDirectChild(node, names[i]);
+            return AddDirectValue(node, names.Last(), value);
         }
 
         public bool AddNode(string name)
         {
             var names = name.ToLower().Split('.');
-            dynamic result = Root;
+            dynamic node = Root;
             for (int i = 0; i < names.Length; i++)
-                result = AddDirectChild(result, names[i]);
+                node = AddDirectChild(node, names[i]);
             return true;
         }
 
@@ -38,7 +38,7 @@ namespace NormeVex
 
         static bool TryParseIndex(string input, out string name, out int index)
         {
-            Match m = part_exp.Match(input);
+            Match m = segmentPattern.Match(input);
             if (m.Success)
             {
                 // Group 5 holds only the digits of the last bracket, so "a[1][2]" gives index 2.
