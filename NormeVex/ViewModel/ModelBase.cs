@@ -1,179 +1,278 @@
-using System;
-using System.IO;
-using System.ComponentModel;
-using System.Xml.Serialization;
-using System.Xml.Schema;
+using System.Threading.Tasks;
+using System.Windows.Threading;
 using MineRia;
 using NormeVex.Collections;
+using NormeVex.Extensions;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Windows;
+using System.Windows.Media.Animation;
+using System.Xml.Serialization;
 
 namespace NormeVex.ViewModel
 {
-	/// <summary>
-	///     Data can only be modified through commands providing a clear undo/redo functionality.
-	///     Useful for desktop applications such as WPF, Windows Forms or Mac OS X.
-	/// </summary>
-	/// <typeparam name="T">Type T is the data type the ViewModel exposes for data-binding.</typeparam>
-	public abstract class UndoModelBase<T> : ModelBase<T>, ISerializable
-	{
-		protected UndoModelBase()
-		{
-			// The stacks are created through InvokeAction so they belong to the same thread that
-			// raises the change notifications.
-			InvokeAction(() =>
-			{
-				UndoStack = new ObservableCollection<UndoAction>();
-				RedoStack = new ObservableCollection<UndoAction>();
-			});
-		}
+    /// <summary>
+    /// Base for view models: marshals work to a shared UI dispatcher, runs refreshes in the
+    /// background and raises property change notifications.
+    /// </summary>
+    public abstract class ModelBase : IModelBase, INotifyPropertyChanged
+    {
+        #region Static
 
-		protected UndoModelBase(string filename) : base(filename)
-		{
-			InvokeAction(() => 
-			{
-				UndoStack = new ObservableCollection<UndoAction>();
-				RedoStack = new ObservableCollection<UndoAction>();
-			});
-		}
+        /// <summary>
+        /// Shared by every model. When null, the calling thread's own dispatcher is used, so
+        /// actions then run inline on whatever thread calls.
+        /// </summary>
+        public static Dispatcher Dispatcher { get; set; }
+        public static TaskFactory TaskFactory { get; set; }
 
-		protected UndoModelBase(T data) : base(data)
-		{
-			InvokeAction(() => 
-			{
-				UndoStack = new ObservableCollection<UndoAction>();
-				RedoStack = new ObservableCollection<UndoAction>();
-			});
-		}
+        /// <summary>
+        /// Executes or schedules a function based on whether or not the dispatcher is current trying to access the thread.
+        /// The function is executed synchronously, meaning that the calling thread will be halted until the code has run its course.
+        /// </summary>
+        /// <param name="a">The inner code to run</param>
+        public void InvokeAction(Action a)
+        {
+            InvokeAction(Dispatcher, a);
+        }
 
-		public ObservableCollection<UndoAction> UndoStack { get; private set; }
-		public ObservableCollection<UndoAction> RedoStack { get; private set; }
-		/// <summary>
-		/// Recording a new action clears the redo history, so a redo always replays on top of the
-		/// state it was undone from.
-		/// </summary>
-		public void Track(UndoAction action)
-		{
-			InvokeAction(() => 
-			{
-				UndoStack.Add(action);
-				RedoStack.Clear();
-				UpdateEnabledFlags();
-			});
-		}
+        public T InvokeAction<T>(Func<T> a)
+        {
+            var ret = default(T);
+            
+            // ret is only assigned if the action actually runs; a cancelled dispatcher call leaves
+            // default(T).
+            InvokeAction(() =>
+            {
+                ret = a();
+            });
 
-		public bool CanUndo { get { return UndoStack.Count > 0; } }
-		public bool CanRedo { get { return RedoStack.Count > 0; } }
+            return ret;
+        }
 
-		private void UpdateEnabledFlags()
-		{
-			NotifyPropertyChanged("CanUndo");
-			NotifyPropertyChanged("CanRedo");
-		}
+        /// <summary>
+        /// Executes or schedules a function based on whether or not the dispatcher is current trying to access the thread.
+        /// The function is executed synchronously, meaning that the calling thread will be halted until the code has run its course.
+        /// This allows us to return a value from the inner function.
+        /// </summary>
+        /// <typeparam name="T">Type of value that gets returned from the inner function</typeparam>
+        /// <param name="dispatcher">The dispatcher that controls the UI thread.</param>
+        /// <param name="action">The inner code to run</param>
+        /// <returns>The value from the inner function.</returns>
+        public static T InvokeAction<T>(Dispatcher dispatcher, Func<T> action)
+        {
+            var ret = default(T);
 
-		/// <summary>
-		/// Undo pops the newest entry and puts it at index 0 of RedoStack, so Redo takes entries
-		/// back in reverse order of undoing.
-		/// </summary>
-		public void Undo()
-		{
-			if (UndoStack.Count <= 0)
-				return;
+            InvokeAction(dispatcher, () =>
+            {
+                // A null action is skipped and default(T) is returned.
+                if (action != null)
+                    ret = action();
+            });
 
-			var action = UndoStack.Last();
-			UndoStack.RemoveAt(UndoStack.Count - 1);
+            return ret;
+        }
 
-			// A null entry is dropped without being moved to the other stack, but the flags are
-			// still refreshed.
-			if (action != null)
-			{
-				action.ApplyUndo();
-				RedoStack.Insert(0, action);
-			}
+        /// <summary>
+        /// Executes or schedules a function based on whether or not the dispatcher is current trying to access the thread.
+        /// The function is executed synchronously, meaning that the calling thread will be halted until the code has run its course.
+        /// </summary>
+        /// <param name="dispatcher">The dispatcher that controls the UI thread.</param>
+        /// <param name="action">The inner code to run</param>
+        public static void InvokeAction(Dispatcher dispatcher, Action action)
+        {
+            // CurrentDispatcher belongs to the calling thread, so CheckAccess below is then true
+            // and the action runs inline.
+            if (dispatcher == null)
+                dispatcher = Dispatcher.CurrentDispatcher;
 
-			UpdateEnabledFlags();
-		}
+            if (dispatcher.CheckAccess())
+                action();
+            else
+            {
+                try
+                {
+                    // Blocks until the UI thread has run the action; an exception thrown by the
+                    // action is rethrown here. The call sits in a lambda so that Mono, whose WindowsBase
+                    // lacks Invoke(Action), can still compile this method for the inline path.
+                    new Action(() => dispatcher.Invoke(action))();
+                }
+                catch (TaskCanceledException)
+                {
+                } // We don't really care about TaskCanceledExceptions. (They show up when closing the application.)
+            }
+        }
 
-		public void Redo()
-		{
-			if (RedoStack.Count <= 0)
-				return;
+        /// <summary>
+        /// Executes or schedules a function based on whether or not the dispatcher is current trying to access the thread.
+        /// The function is scheduled asynchronously, allowing the process that has called ScheduleAction to continue running concurrently with the scheduled function.
+        /// You have no control over the source thread that executes the passed function in this case.
+        /// Use ScheduleAction instead of Dispatcher.Invoke to safely minimize your use of the Dispatcher.
+        /// </summary>
+        /// <param name="a">The inner code to run.</param>
+        public void ScheduleAction(Action a)
+        {
+            ScheduleAction(Dispatcher, a);
+        }
 
-			var action = RedoStack.First();
-			RedoStack.RemoveAt(0);
+        /// <summary>
+        /// Executes or schedules a function based on whether or not the dispatcher is current trying to access the thread.
+        /// The function is scheduled asynchronously, allowing the process that has called ScheduleAction to continue running concurrently with the scheduled function.
+        /// You have no control over the source thread that executes the passed function in this case.
+        /// Use ScheduleAction instead of Dispatcher.Invoke to safely minimize your use of the Dispatcher.
+        /// </summary>
+        /// <param name="action">The inner code to run.</param>
+        public static void ScheduleAction(Dispatcher dispatcher, Action action)
+        {
+            if (dispatcher == null)
+                dispatcher = Dispatcher.CurrentDispatcher;
 
-			if (action != null)
-			{
-				action.ApplyRedo();
-				UndoStack.Add(action);
-			}
+            // On the dispatcher thread the action runs at once and finishes before this returns.
+            // From any other thread it is only queued, so the caller must not rely on its effects
+            // yet.
+            if (dispatcher.CheckAccess())
+                action();
+            else
+                dispatcher.BeginInvoke(action);
+        }
 
-			UpdateEnabledFlags();
-		}
-	}
+        /// <summary>
+        /// The task is not returned, so nothing can wait on it. Falls back to the default factory
+        /// when no TaskFactory is set.
+        /// </summary>
+        public static void QueueTask(Action a)
+        {
+            (TaskFactory ?? Task.Factory).StartNew(() => { a(); });
+        }
 
-	/// <summary>
-	///     Data is only marked as changed. User manually has to save in order to commit changes.
-	///     Useful for Microsoft Silverlight or Dependency Property based applications.
-	/// </summary>
-	/// <typeparam name="T">Type T is the data type the ViewModel exposes for data-binding.</typeparam>
-	public abstract class ModelBase<T> : ModelBase, ISerializable
-	{
-		protected ModelBase()
-		{
-		}
+        /// <summary>
+        /// Use this function to initiate a PropertyChanged event on yourself.
+        /// </summary>
+        /// <param name="propertyName">The name of the property that raised the event.</param>
+        protected void NotifyPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+        }
+        
+        public event PropertyChangedEventHandler PropertyChanged;
 
-		protected ModelBase(string filename)
-		{
-			BackingStore = XmlHelper.Deserialize<T>(filename);
-		}
+        /// <summary>
+        /// Updates a UI-bound ObservableCollection with an IList. This clears the ObservableCollection and replaces it with the new data, or appends to it depending on the value of append.
+        /// </summary>
+        /// <typeparam name="T">The type of item being updated.</typeparam>
+        /// <param name="append">Whether to append the new data to the ObservableCollection</param>
+        /// <param name="collection">The ObservableCollection to update</param>
+        /// <param name="newData">The new data from the database</param>
+        public void UpdateCollection<T>(ObservableCollection<T> collection, IList<T> newData, bool append = false)
+        {
+            // Clear and AddRange happen together in one call on the UI thread, where bound
+            // collections must be changed.
+            InvokeAction(() =>
+            {
+                if (!append)
+                    collection.Clear();
 
-		protected ModelBase(T data)
-		{
-			BackingStore = data;
-		}
+                collection.AddRange(newData);
+            });
+        }
 
-		public virtual void UpdateBackingStore()
-		{
-		}
+        #endregion
+        
+        #region Members
 
-		/// <summary>
-		/// Nulls are skipped, so the returned array can be shorter than the list; a null list gives
-		/// an empty array.
-		/// </summary>
-		protected static T2[] UpdateBackingStore<T1, T2>(System.Collections.Generic.IList<T1> list) where T1 : ModelBase<T2> where T2 : new()
-		{
-			if (list == null)
-				return new T2[0];
+        [XmlIgnore, Browsable(false)]
+        public Action<bool> CloseAction { get; set; }
 
-			return list.Where(x => x != null).ToList().Select(x => x.BackingStore).ToArray();
-		}
+        bool _IsRefreshing;
+        readonly object refreshLock = new object();
 
-		/// <summary>
-		/// BackingStore is written as the root object by Serialize, so the wrapper's own properties
-		/// are excluded from XML.
-		/// </summary>
-		[XmlIgnore]
-		[Browsable(false)]
-		public T BackingStore { get; protected set; }
+        [XmlIgnore, Browsable(false)]
+        public bool IsRefreshing
+        {
+            get { return _IsRefreshing; }
+            // Raises the event on every set, even when the value is unchanged.
+            set { _IsRefreshing = value; NotifyPropertyChanged("IsRefreshing"); }
+        }
 
-		[XmlIgnore]
-		[Browsable(false)]
-		public T Data { get { return BackingStore; } }
+        protected virtual void DoRefresh()
+        {
+            // Do nothing
+        }
 
-		public void Serialize(string filename)
-		{
-			XmlHelper.Serialize<T>(BackingStore, filename, true);
-		}
+        /// <summary>
+        /// Calls made while a refresh is running are dropped, not queued. With async the work runs
+        /// on a task via QueueTask and this returns at once.
+        /// </summary>
+        public virtual void Refresh(Action postStep = null, bool async = true)
+        {
+            if (IsRefreshing)
+                return;
 
-		public void Serialize(Stream stream)
-		{
-			XmlHelper.SerializeToStream<T>(BackingStore, stream, true);
-		}
+            if (async)
+            {
+                QueueTask(() =>
+                {
+                    // Passes false so the background call takes the synchronous path below.
+                    Refresh(postStep, false);
+                });
+                return; // To leave the current look and go blow the new call
+            }
 
-		[Browsable(false)]
-		public object SerializedObject
-		{
-			get { return BackingStore; }
-		}
-	}
+            var ran = false;
+            var started = false;
+            
+            try
+            {
+                // Checked and set under the lock, so two threads cannot both start a refresh.
+                lock (refreshLock)
+                {
+                    started = !_IsRefreshing;
+                    _IsRefreshing = true;
+                }
+                if (started)
+                {
+                    IsRefreshing = true;
+                    DoRefresh();
+                    // Set only after DoRefresh returns normally, so an exception from DoRefresh
+                    // skips postStep and propagates to the caller, or to the task when async.
+                    ran = true;
+                }
+            }
+            finally
+            {
+                // Cleared even when DoRefresh throws, so later refreshes are not blocked; a call
+                // that started no refresh leaves the running one's flag alone.
+                if (started)
+                    IsRefreshing = false;
+            }
+
+            try
+            {
+                // postStep runs after IsRefreshing is false, so it may itself start another
+                // refresh.
+                if (ran)
+                    postStep?.Invoke();
+            }
+            catch (Exception)
+            {
+                // Reaches the caller as DoRefresh's exception does, or the task when async.
+                throw;
+            }
+        }
+
+        protected void ForEach<T>(IEnumerable<T> source, Action<T> body, bool inParallel)
+        {
+            // With inParallel, body runs concurrently on pool threads in no set order and must be
+            // thread-safe. Both paths return only after every item is processed.
+            if (inParallel)
+                Parallel.ForEach(source, body);
+            else foreach (var it in source)
+                body(it);
+        }
+
+        #endregion
+    }
 }
